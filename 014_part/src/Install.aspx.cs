@@ -1,0 +1,65 @@
+using System;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Data.SqlClient;
+using Allavia.Quick;
+using Allavia.WebIntelli.Core;
+using Allavia.WebIntelli.Common;
+
+public partial class Admin_Install_Install : System.Web.UI.Page
+{
+    protected void Page_Load(object sender, EventArgs e)
+    {
+        string path = Request.MapPath("../");
+        tbSitePath.Text = path;
+    }
+    protected void btnTestConn_Click(object sender, EventArgs e)
+    {
+        string sqlServer = tbServerName.Text;
+        string userName = tbUserName.Text;
+        string pwd = tbPwd.Text;
+        string dbName = tbDbName.Text;
+        if (sqlServer == "" || userName == "" || pwd == "" || dbName == "") return;
+        string connStr = getConnStr(sqlServer, userName, pwd, dbName);
+        string sql = " select count(*) from sysobjects;";
+        int intCount = SqlDbDo.ReadToIntValue(connStr, sql);
+        if (intCount > 0)
+        {
+            lbInfo.Text = "数据库连接成功!";
+        }
+        else
+        {
+            lbInfo.Text = "数据库连接出错!";
+        }
+    }
+    protected void btnConfirm_Click(object sender, EventArgs e)
+    {
+        string sqlServer = tbServerName.Text;
+        string userName = tbUserName.Text;
+        string pwd = tbPwd.Text;
+        string dbName = tbDbName.Text;
+        string thisSitePath = tbSitePath.Text;
+        string connStr = getConnStr(sqlServer, userName, pwd, "$_DBName_$");
+
+        if (!Common.WriteConnStrAndSitePath(thisSitePath, connStr))
+        {
+            lbInfo.Text = "写入配置出错!";
+            return;
+        }
+
+        //1.写入WSDF中站点信息
+        WsdfAccess.SetSiteAttr("DefaultSite", "dbName", dbName);
+        connStr = getConnStr(sqlServer, userName, pwd, dbName);
+        SiteCore.SitePath.SetSiteConnStr(connStr);
+
+        Response.Redirect("~/Default.aspx");
+
+    }
+
+    private string getConnStr(string serverName, string userName, string pwd, string dbName)
+    {
+        string connStr = "server={0}; uid={1}; pwd={2}; database={3}";
+        connStr = string.Format(connStr, serverName, userName, pwd, dbName);
+        return connStr;
+    }
+}

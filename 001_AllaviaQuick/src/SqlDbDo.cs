@@ -266,7 +266,7 @@ namespace Allavia.Quick {
                         if( Object.Equals( obj, null ) || Object.Equals( obj, DBNull.Value ) ) {
                             return -1;
                         }
-                        return Todo.ToInt32( obj, -1 );
+                        return Todo.ToInt32( obj.ToString(), -1 );
                     }
                     catch( SqlException e ) {
                         conn.Close();

@@ -4,7 +4,7 @@ using System.Data;
 using System.Xml;
 
 using Allavia.Quick;
-using FENLEVEL_oboutTree;
+using BYXX_oboutTree;
 
 /*
 *  文件说明：

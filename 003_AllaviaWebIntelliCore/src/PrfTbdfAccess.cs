@@ -11,7 +11,7 @@ namespace Allavia.WebIntelli.Core
 	/// <summary>
 	/// 对PRF、TBDF额集中访问类
 	/// </summary>
-	static class PrfTbdfAccess
+	public static class PrfTbdfAccess
 	{
 		static private XmlDoc PrfDom;	// 元件注册文件对象
 		static private XmlDoc TbdfDom;	// 工具箱定义文件对象
@@ -678,7 +678,7 @@ namespace Allavia.WebIntelli.Core
 		/// <param name="partName">元件名</param>
 		/// <param name="color">颜色代码，目前很少用</param>
 		/// <returns>如：[{name:'zdmb_001',title:'默认样式',imgSrc:'TempRes/PST_defalut_pv.gif'}]</returns>
-		internal static string ListStyleTemplateJson(string partName, string color)
+		public static string ListStyleTemplateJson(string partName, string color)
 		{
 			if (!PrfDom.IsReady) return null;
 

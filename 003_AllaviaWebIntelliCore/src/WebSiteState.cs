@@ -1,6 +1,3 @@
-using Allavia.Quick.XML;
-using Allavia.Quick.Web;
-using Allavia.Quick.Exceptions;
 using Allavia.WebIntelli.Common;
 using Allavia.Quick;
 

@@ -279,7 +279,7 @@ namespace Allavia.WebIntelli.Site
                 // Inside part scripts, $ looks up elements by the part id plus an underscore, so
                 // $('btn') in part 12 finds the element with id "12_btn".
                 scripts.AppendLine("$=function(n){return document.getElementById('" + _PartId + "_'+n)}");
-                MappingPath.ByPartVirPath(ref pageOutPath, "$/", _PageVirPath, _PartName, ref pathFlash);
+                MappingPath.ByPartVirPath(out pageOutPath, "$/", _PageVirPath, _PartName, ref pathFlash);
                 // $url swaps the leading "$/" of a path for the part's output path that was mapped
                 // just above, before that variable is reused for the file loop.
                 scripts.AppendLine("$url=function(p){return p.replace( '$/', '"+pageOutPath+"' );}");
@@ -294,7 +294,7 @@ namespace Allavia.WebIntelli.Site
                     srcUrl = XmlDo.GetAttr("value", n);
                     if(srcUrl=="")
                         continue;
-                    MappingPath.ByPartVirPath(ref pageOutPath, "$/" + srcUrl, _PageVirPath, _PartName, ref pathFlash);
+                    MappingPath.ByPartVirPath(out pageOutPath, "$/" + srcUrl, _PageVirPath, _PartName, ref pathFlash);
                     scripts.AppendLine("<script type=\"text/javascript\" src='" + pageOutPath + "'></script>");
                }
 
@@ -412,9 +412,9 @@ namespace Allavia.WebIntelli.Site
             FileDo.RegularPath(ref srcUrl, false);
             // A site-level path mapping is tried before a part-level one, and the first that
             // succeeds wins.
-            if (MappingPath.BySiteVirPath(ref url, srcUrl, _PageVirPath, ref siteRelPath))
+            if (MappingPath.BySiteVirPath(out url, srcUrl, _PageVirPath, ref siteRelPath))
                 return url;
-            if (MappingPath.ByPartVirPath(ref url, srcUrl, _PageVirPath, _PartName, ref partRelPath))
+            if (MappingPath.ByPartVirPath(out url, srcUrl, _PageVirPath, _PartName, ref partRelPath))
                 return url;
 
             Todo.DebugOut("PartLoader.ConvertCssUrl end   srcUrl=" + srcUrl);

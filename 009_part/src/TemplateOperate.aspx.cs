@@ -29,7 +29,7 @@ public partial class TemplateOperate : System.Web.UI.Page
                     break;
                   case "liststyletemp"://获得部件样式列表
                     string partname = NowRequest.Get("partname");
-                    outs = PartManage.ListStyleTemplateJson(partname, color);
+                    outs = PrfTbdfAccess.ListStyleTemplateJson(partname, color);
                     break;
                 default:
                     // Unknown or missing optype falls here and is reported through the InnerAppExp

@@ -243,7 +243,7 @@ namespace ElviBex
 
 	}
 
-	public static class FileDo
+	public class FileDo
 	{
 		/// <summary>
 		/// 创建(指定文件)文件，已存在则返回false。

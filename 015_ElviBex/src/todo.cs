@@ -13,7 +13,7 @@ namespace ElviBex
 	/// throwing. Every lookup swallows its exception, writes it through DebugOut and returns "",
 	/// false, 0 or the caller's default, so callers cannot tell a missing key from a bad value.
 	/// </summary>
-	public static class Todo
+	public class Todo
 	{
 		//宣告类库
 		[DllImport("kernel32",EntryPoint="OutputDebugString")]
@@ -854,7 +854,7 @@ namespace ElviBex
 		/// </summary>
 		/// <param name="str"></param>
 		/// <returns></returns>
-		public static string Md5Encrypt(string str)
+		public static string MD5(string str)
 		{
 			string cl=str;
 			string pwd="";

@@ -83,7 +83,7 @@ namespace SiteCore
                 if (hfPagePath != null)
                 {
                     _pageVirPath = hfPagePath.Value.Trim();
-                    FileDo.RegularPath(ref _pageVirPath);
+                    FileDo.RegularPath(ref _pageVirPath, false);
                 }
             }
             catch (Exception)

@@ -253,7 +253,7 @@ namespace SiteCore
 
                 sbsf.AppendLine(@"<script type=""text/javascript"">");
                 sbsf.AppendLine(@"$=function(n){return document.getElementById('" + _PartId + @"_'+n)}");
-                CommonCore.MappingPath.ByPartVirPath(ref strVirPath, "$/", _PageVirPath, _PartName, ref partRelPath);
+                CommonCore.MappingPath.ByPartVirPath(out strVirPath, "$/", _PageVirPath, _PartName, ref partRelPath);
                 sbsf.AppendLine(@"$url=function(p){return p.replace( '$/', '" + strVirPath + @"' );}");
                 sbsf.AppendLine(@"</script>");
 
@@ -267,7 +267,7 @@ namespace SiteCore
                         if (runtimeSrc == "")
                             continue;
 
-                        CommonCore.MappingPath.ByPartVirPath(ref strVirPath, "$/" + runtimeSrc, _PageVirPath, _PartName, ref partRelPath);
+                        CommonCore.MappingPath.ByPartVirPath(out strVirPath, "$/" + runtimeSrc, _PageVirPath, _PartName, ref partRelPath);
                         sbsf.AppendLine(@"<script type=""text/javascript"" src='" + strVirPath + @"'></script>");
                     }
                 }
@@ -354,13 +354,13 @@ namespace SiteCore
             FileDo.RegularPath(ref srcUrl, false);
 
             // 1. 检测是否为全站资源路径
-            if (CommonCore.MappingPath.BySiteVirPath(ref result, srcUrl, _PageVirPath, ref siteRelPath))
+            if (CommonCore.MappingPath.BySiteVirPath(out result, srcUrl, _PageVirPath, ref siteRelPath))
             {
                 return result;
             }
 
             // 2. 检测是否为部件相对路径
-            if(CommonCore.MappingPath.ByPartVirPath( ref result, srcUrl, _PageVirPath, _PartName, ref partRelPath ) )
+            if(CommonCore.MappingPath.ByPartVirPath( out result, srcUrl, _PageVirPath, _PartName, ref partRelPath ) )
             {
                 return result;
             }

@@ -5,6 +5,7 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using Allavia.WebIntelli.Common;
 using Allavia.WebIntelli.Core;
+using ContentEdit = CommonCore.ContentEdit;
 
 /// <summary>
 /// 栏目内容编辑页

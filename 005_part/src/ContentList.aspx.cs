@@ -5,6 +5,7 @@ using System.Collections;
 using System.Data;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
+using ContentEdit = CommonCore.ContentEdit;
 
 // 栏目内容列表
 public partial class ColumnManage_ContentList : System.Web.UI.Page

@@ -11,9 +11,10 @@ using System.Web.UI.HtmlControls;
 using Allavia.WebIntelli;
 using Allavia.WebIntelli.Core;
 using Allavia.Quick;
+using ContentEdit = CommonCore.ContentEdit;
 
 
-public partial class ColumnManage_ContentList : System.Web.UI.Page
+public partial class PartConfig_ContentList : System.Web.UI.Page
 {
     #region 页面变量
     private String siteName;

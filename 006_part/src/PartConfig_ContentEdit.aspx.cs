@@ -11,6 +11,7 @@ using Allavia.WebIntelli;
 using Allavia.WebIntelli.Core;
 using Allavia.Quick;
 using Allavia.WebIntelli.Common;
+using ContentEdit = CommonCore.ContentEdit;
 
 
 public partial class PartConfig_ContentEdit : System.Web.UI.Page

@@ -2,7 +2,7 @@ using System;
 using Allavia.Quick;
 using Allavia.WebIntelli.Core;
 
-public partial class PartConfig_Style : System.Web.UI.Page
+public partial class PartConfig_Float : System.Web.UI.Page
 {
 	protected System.Web.Profile.DefaultProfile Profile
 	{

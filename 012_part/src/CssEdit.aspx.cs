@@ -6,7 +6,7 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 
-public partial class PageEdit_CssEdit : System.Web.UI.Page
+public partial class WebSiteManage_CssEdit : System.Web.UI.Page
 {
     private string virPath;
     private string fullPath;

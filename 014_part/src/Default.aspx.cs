@@ -28,7 +28,7 @@ public partial class _Default : System.Web.UI.Page
         else
         {
             nowSite = SiteManage.Sites[siteName];
-            if (nowSite == null || nowSite.State != WebSiteState.Started)
+            if (nowSite == null || nowSite.State != WebSiteState.Runing)
                 Response.Redirect("Default.aspx");
         }
     }

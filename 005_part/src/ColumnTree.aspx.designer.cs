@@ -1,0 +1,4 @@
+public partial class ColumnManage_ColumnTree
+{
+	protected global::System.Web.UI.WebControls.Literal TreeView;
+}

@@ -39,7 +39,7 @@ public partial class Admin_Install_Install : System.Web.UI.Page
         string pwd = tbPwd.Text;
         string dbName = tbDbName.Text;
         string thisSitePath = tbSitePath.Text;
-        string connStr = getConnStr(sqlServer, userName, pwd, "$_DBName_$");
+        string connStr = getConnStr(sqlServer, userName, pwd, "$_DbName_$");
 
         if (!Common.WriteConnStrAndSitePath(thisSitePath, connStr))
         {

@@ -79,6 +79,8 @@ namespace Tests
         {
             Process p = Run("stop");
             p.WaitForExit();
+            // Pooled connections of this process point at the stopped SQL stand-in.
+            System.Data.SqlClient.SqlConnection.ClearAllPools();
             Thread.Sleep(1000);
         }
 
@@ -149,10 +151,10 @@ namespace Tests
             return Send(url, "POST", Encoding.UTF8.GetBytes(sb.ToString()), "application/x-www-form-urlencoded");
         }
 
-        /// Posts back a page as multipart/form-data with one file field.
-        public string Upload(string url, Dictionary<string, string> fields, string fileField, string fileName, byte[] content)
+        /// Posts a page (its html, for the hidden state fields, or "") as multipart/form-data with one file field.
+        public string Upload(string url, string html, Dictionary<string, string> fields, string fileField, string fileName, byte[] content)
         {
-            var all = PageState(Get(url));
+            var all = PageState(html);
             foreach (var f in fields) all[f.Key] = f.Value;
             string boundary = "----wi" + Guid.NewGuid().ToString("N");
             var ms = new MemoryStream();

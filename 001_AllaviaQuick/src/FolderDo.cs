@@ -140,7 +140,7 @@ namespace Allavia.Quick
 				{
 					foreach (string childFolderPath in childDirList)
 					{
-						string childDstName = dstFolderPath + childFolderPath.Substring(childFolderPath.LastIndexOf("\\"));
+						string childDstName = dstFolderPath + "\\" + Path.GetFileName(childFolderPath);
 						Copy(childFolderPath, childDstName, failFiles, true);
 					}
 				}
@@ -151,7 +151,7 @@ namespace Allavia.Quick
 				{
 					foreach (string fileFullName in fileList)
 					{
-						string newFileFullName = dstFolderPath + fileFullName.Substring(fileFullName.LastIndexOf("\\"));
+						string newFileFullName = dstFolderPath + "\\" + Path.GetFileName(fileFullName);
 						try
 						{
 							File.Copy(fileFullName, newFileFullName);

@@ -431,7 +431,8 @@ namespace Allavia.WebIntelli.Core
                 }
 
                 FreshState(isNodeOk, isBackupOK);
-                Run();
+                if (!isBackup)
+                    Run();
                 Todo.DebugOut("LoadSite  end");
             }
             catch (InnerAppExp e)
@@ -639,7 +640,7 @@ namespace Allavia.WebIntelli.Core
             {
                 try
                 {
-                    _isRuning = true;
+                    _isRuning = false;
 
                     // A backed-up site cannot be paused.
                     if (_state == WebSiteState.Backup)
@@ -653,6 +654,7 @@ namespace Allavia.WebIntelli.Core
                         else
                             VdName = _name;
                     }
+                    State = WebSiteState.Pause;
                 }
                 catch (InnerAppExp e)
                 {

@@ -71,6 +71,22 @@ public partial class SiteManage_SiteOp : System.Web.UI.Page {
                         resultJson = GetJosnFullMsg(newName);
                     }
                     break;
+                case "create":
+                    string createName = Allavia.Quick.NowRequest.Get("newname");
+                    string createTitle = Allavia.Quick.NowRequest.Get("newtitle");
+                    string tempName = Allavia.Quick.NowRequest.Get("tempname");
+                    Allavia.WebIntelli.Core.WebSite newSite;
+                    if (tempName != "") {
+                        newSite = Allavia.WebIntelli.Core.SiteManage.CreateSiteByTemplate(createName, createTitle, tempName, Request.Url.Authority);
+                    } else if (Request.Files.Count > 0 && Request.Files[0].ContentLength > 0) {
+                        string uploadPath = Allavia.WebIntelli.Common.Common.CreateTmporary() + System.IO.Path.GetFileName(Request.Files[0].FileName);
+                        Request.Files[0].SaveAs(uploadPath);
+                        newSite = Allavia.WebIntelli.Core.SiteManage.CreateSiteByUpload(createName, createTitle, uploadPath, Request.Url.Authority);
+                    } else {
+                        newSite = Allavia.WebIntelli.Core.SiteManage.CreateBaseSite(createName, createTitle, Request.Url.Authority);
+                    }
+                    resultJson = GetJosnFullMsg(newSite.Name);
+                    break;
                 case "delete":
                     Allavia.Quick.Todo.DebugOut(@"网站delete:" + opType);
                     Allavia.WebIntelli.Core.SiteManage.DeleteSite(siteName);

@@ -19,7 +19,7 @@ public partial class _Default : System.Web.UI.Page
         if (string.IsNullOrEmpty(siteName))
         {
             nowSite = SiteManage.NowSite;
-            if (nowSite != null)
+            if (nowSite != null && nowSite.State == WebSiteState.Runing)
             {
                 Response.Redirect("Default.aspx?sitename=" + nowSite.Name);
                 return;

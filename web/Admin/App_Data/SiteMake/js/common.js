@@ -1,0 +1,1 @@
+/* Site-wide script, included by every page's default user files. */

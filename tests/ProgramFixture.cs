@@ -28,9 +28,10 @@ namespace Tests
         public ProgramFixture()
         {
             Start();
+            // Install first, as a user does: the sites load with DefaultSite's database at the first login.
             Admin = new Browser(Base);
-            Admin.Post("Admin/Login.aspx", new Dictionary<string, string> { { "tbLogName", "admin" }, { "tbPwd", "admin" }, { "btnLogin", "x" } });
             Admin.Post("Admin/Install/Install.aspx", InstallForm("WebIntelli1", "btnConfirm"));
+            Admin.Post("Admin/Login.aspx", new Dictionary<string, string> { { "tbLogName", "admin" }, { "tbPwd", "admin" }, { "btnLogin", "x" } });
         }
 
         public Dictionary<string, string> InstallForm(string pwd, string button)
@@ -127,11 +128,15 @@ namespace Tests
 
         public string Get(string url) { return Send(url, "GET", null, null); }
 
+        /// The hidden fields a browser posts back with the form.
         private static Dictionary<string, string> PageState(string html)
         {
             var fields = new Dictionary<string, string>();
-            foreach (Match m in Regex.Matches(html, "<input type=\"hidden\" name=\"(__[A-Z]+)\" id=\"__[A-Z]+\" value=\"([^\"]*)\""))
-                fields[m.Groups[1].Value] = WebUtility.HtmlDecode(m.Groups[2].Value);
+            foreach (Match m in Regex.Matches(html, "<input [^>]*type=\"hidden\"[^>]*>"))
+            {
+                Match name = Regex.Match(m.Value, " name=\"([^\"]*)\""), value = Regex.Match(m.Value, " value=\"([^\"]*)\"");
+                if (name.Success) fields[name.Groups[1].Value] = value.Success ? WebUtility.HtmlDecode(value.Groups[1].Value) : "";
+            }
             return fields;
         }
 

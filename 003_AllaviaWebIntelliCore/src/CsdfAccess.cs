@@ -561,7 +561,7 @@ namespace Allavia.WebIntelli.Core
       foreach(string key in attrs.Keys)
       {
         string subValue = attrs[key];
-        newField.SetAttr(key ,subValue);
+        newField.SetAttr(key == "notnull" ? "notNull" : key ,subValue);
       }
       string dV = DataDo.Get("defaultValue", attrs);
       Data.CreateDbField(this._selfDbConnStr,colName,name,fType,dV,notNull);
@@ -611,7 +611,7 @@ namespace Allavia.WebIntelli.Core
         fieldNode.SetAttr("visible" ,attrs["visible"]);
 
         fieldNode.SetAttr("hidden" ,attrs["hidden"]);
-        fieldNode.SetAttr("notNull",notNull.ToString());
+        fieldNode.SetAttr("notNull",notNull.ToString().ToLower());
         if(notNull) fieldNode.SetAttr("defaultvalue" ,attrs["defaultvalue"]);
         if(fType.Equals("fileUpdate"))
         {

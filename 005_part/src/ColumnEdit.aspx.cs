@@ -14,37 +14,37 @@ public partial class ColumnManage_ColumnEdit : System.Web.UI.Page
 
     protected void Page_Load(object sender, EventArgs e)
     {
-        if (!IsPostBack)
+        //读取栏目请求参数
+        siteName = NowRequest.Get("sitename");
+        colName = NowRequest.Get("colname");
+        if (string.IsNullOrEmpty(siteName) || string.IsNullOrEmpty(colName))
         {
-            //读取栏目请求参数
-            siteName = NowRequest.Get("sitename");
-            colName = NowRequest.Get("colname");
-            if (string.IsNullOrEmpty(siteName) || string.IsNullOrEmpty(colName))
-            {
-                lbInfo.Text = "栏目打开失败，参数错误!";
-                return;
-            }
-
-            //获得栏目对象，并读取栏目字段集合
-            Allavia.WebIntelli.Core.WebSite site = Allavia.WebIntelli.Core.SiteManage.Sites[siteName];
-            if (site == null)
-            {
-                lbInfo.Text = "栏目打开失败，未找到站点!";
-                return;
-            }
-            columns = site.Columns;
-            string colPath = columns.GetColumnPath(colName);
-            if (colPath == "")
-            {
-                lbInfo.Text = "栏目打开失败，未找到指定栏目!";
-                return;
-            }
-            Bind();
-
-            //显示栏目路径
-            lbColumnPath.Text = "[" + colPath + "]";
-            btnAddField.Disabled = false;
+            lbInfo.Text = "栏目打开失败，参数错误!";
+            return;
         }
+
+        //获得栏目对象，并读取栏目字段集合
+        Allavia.WebIntelli.Core.WebSite site = Allavia.WebIntelli.Core.SiteManage.Sites[siteName];
+        if (site == null)
+        {
+            lbInfo.Text = "栏目打开失败，未找到站点!";
+            return;
+        }
+        columns = site.Columns;
+        // 分页回发时也需要栏目对象
+        if (IsPostBack)
+            return;
+        string colPath = columns.GetColumnPath(colName);
+        if (colPath == "")
+        {
+            lbInfo.Text = "栏目打开失败，未找到指定栏目!";
+            return;
+        }
+        Bind();
+
+        //显示栏目路径
+        lbColumnPath.Text = "[" + colPath + "]";
+        btnAddField.Disabled = false;
     }
 
     public void Bind()

@@ -51,6 +51,10 @@ public partial class Admin_Install_Install : System.Web.UI.Page
         WsdfAccess.SetSiteAttr("DefaultSite", "dbName", dbName);
         connStr = getConnStr(sqlServer, userName, pwd, dbName);
         SiteCore.SitePath.SetSiteConnStr(connStr);
+        //3.写入内容源定义中的数据库名，站点页面的内容访问由此读取
+        XmlDoc csdf = new XmlDoc(SiteCore.SitePath.CSDFile);
+        csdf.RootElem.SetAttr("dbName", dbName);
+        csdf.Save();
 
         Response.Redirect("~/Default.aspx");
 

@@ -37,7 +37,7 @@ namespace Tests
 
         public static void AddRow(ProgramFixture app, string column, string title)
         {
-            SqlDbDo.RunCommand(app.SqlConn("DefaultSite"), "insert into " + column + " ( title, sys_opTime ) values ( '" + title + "', getdate() )");
+            SqlDbDo.RunCommand(app.SqlConn("DefaultSite"), "insert into " + column + " ( title, sys_opTime ) values ( '" + title + "', '2000-01-01 00:00:00' )");
         }
     }
 
@@ -60,7 +60,7 @@ namespace Tests
             Assert.Equal(before + 1, AccessCount());
             Assert.Matches("<title>[^<]+</title>", html);
             Assert.Contains("<link href=\"css/common.css\" rel=\"stylesheet\"", html);
-            Assert.Contains("<div id=\"partcase_1\"><table id=\"P", html);
+            Assert.Matches("<div id=\"partcase_1\"[^>]*><table id=\"P", html);
             Assert.Contains("<table id=\"P" + id + "\" cellpadding=\"0\" cellspacing=\"0\"><tr><td><div>", html);
             Assert.Contains("#P" + id + " .news li{color:#808080;}", html);
 

@@ -179,7 +179,7 @@ namespace Allavia.Quick
 			{
 				if (srcFolderPath == "" || dstFolderPath == "" || !Directory.Exists(srcFolderPath)) return false;
 
-				string temp = srcFolderPath.Substring(srcFolderPath.LastIndexOf("\\"));
+				string temp = "\\" + new DirectoryInfo(srcFolderPath).Name;
 				dstFolderPath = dstFolderPath + temp;
 				return MoveFile(srcFolderPath, dstFolderPath);
 			}

@@ -162,7 +162,8 @@ namespace Allavia.WebIntelli.Core
 			foreach(DirectoryInfo fd in subItems)
 			{
 				string p = AddFolder(fd,pid,true);
-				AppendFolderChild(fd,p);
+				if (p != "")
+					AppendFolderChild(fd,p);
 			}
 		}
        

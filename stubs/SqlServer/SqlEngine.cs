@@ -75,11 +75,17 @@ namespace SqlServerStandIn
             return Master("SELECT filename FROM sysdatabases WHERE name = @n", name) as string;
         }
 
+        /// <summary>Where a database named without a file lives: the data folder.</summary>
+        public string DefaultFile(string name)
+        {
+            return Path.Combine(folder, name + ".mdf");
+        }
+
         public string OpenOrCreate(string name)
         {
             string file = Lookup(name);
             if (file != null) return file;
-            file = Path.Combine(folder, name + ".mdf");
+            file = DefaultFile(name);
             InitDatabase(file);
             Register(name, file);
             return file;
@@ -220,7 +226,7 @@ namespace SqlServerStandIn
             {
                 string name = Value(m.Groups[1], parameters);
                 string file = m.Groups[2].Success ? Catalog.LocalPath(Value(m.Groups[2], parameters)) : null;
-                catalog.Create(name, file ?? catalog.OpenOrCreate(name));
+                catalog.Create(name, file ?? catalog.DefaultFile(name));
             }
             else if ((m = backupRg.Match(sql)).Success)
             {
@@ -244,7 +250,7 @@ namespace SqlServerStandIn
                 string name = Value(m.Groups[1], parameters);
                 string source = Catalog.LocalPath(Value(m.Groups[2], parameters));
                 if (!File.Exists(source)) throw new Exception("Cannot open backup device '" + source + "'.");
-                string target = m.Groups[4].Success ? Catalog.LocalPath(Value(m.Groups[4], parameters)) : catalog.Lookup(name) ?? catalog.OpenOrCreate(name);
+                string target = m.Groups[4].Success ? Catalog.LocalPath(Value(m.Groups[4], parameters)) : catalog.Lookup(name) ?? catalog.DefaultFile(name);
                 Directory.CreateDirectory(Path.GetDirectoryName(target));
                 File.Copy(source, target, true);
                 catalog.Register(name, target);

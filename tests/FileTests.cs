@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Text;
 using Xunit;
@@ -98,11 +97,8 @@ namespace Tests
             Assert.Contains("window.returnValue = 'ok'", web.Upload(url, web.Get(url), new Dictionary<string, string> { { "btnOK", "上传" } }, "FileUpload1", "note.txt", Encoding.ASCII.GetBytes("hello")));
             Assert.Equal("hello", File.ReadAllText(Full("upload1/note.txt")));
 
-            string pkg = Path.Combine(app.RuntimeDir, "uppkg");
-            Directory.CreateDirectory(Path.Combine(pkg, "src", "inner"));
-            File.WriteAllText(Path.Combine(pkg, "src", "inner", "x.txt"), "packed");
-            Process.Start(new ProcessStartInfo(Path.Combine(ProgramFixture.Root, "stubs", "rar", "rar"), "a -r -ep1 -- " + pkg + "/p.rar " + pkg + "/src/") { UseShellExecute = false }).WaitForExit();
-            web.Upload(url, web.Get(url), new Dictionary<string, string> { { "UploadCheck", "on" }, { "btnOK", "上传" } }, "FileUpload1", "p.rar", File.ReadAllBytes(pkg + "/p.rar"));
+            byte[] package = app.Package("upload", new Dictionary<string, string> { { "inner/x.txt", "packed" } });
+            web.Upload(url, web.Get(url), new Dictionary<string, string> { { "UploadCheck", "on" }, { "btnOK", "上传" } }, "FileUpload1", "p.rar", package);
             Assert.Equal("packed", File.ReadAllText(Full("upload1/inner/x.txt")));
             Assert.False(File.Exists(Full("upload1/p.rar")));
         }

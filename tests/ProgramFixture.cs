@@ -41,6 +41,20 @@ namespace Tests
                 { "tbDbName", "DefaultSite" }, { "tbSitePath", WebRoot }, { button, "x" } };
         }
 
+        /// An archive made by the rar stand-in from the given files (relative path -> text), as a user's package.
+        public byte[] Package(string name, Dictionary<string, string> files)
+        {
+            string src = Path.Combine(RuntimeDir, "pkg-" + name);
+            foreach (var f in files)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(src, f.Key)));
+                File.WriteAllText(Path.Combine(src, f.Key), f.Value);
+            }
+            string rar = src + ".rar";
+            Process.Start(new ProcessStartInfo(Path.Combine(Root, "stubs", "rar", "rar"), "a -r -ep1 -- " + rar + " " + src + "/") { UseShellExecute = false }).WaitForExit();
+            return File.ReadAllBytes(rar);
+        }
+
         private static string FindRoot()
         {
             string dir = AppDomain.CurrentDomain.BaseDirectory;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Data.SqlClient;
-using System.Diagnostics;
 using System.IO;
 using Allavia.Quick;
 using Xunit;
@@ -42,11 +41,8 @@ namespace Tests
             Assert.True(File.Exists(Path.Combine(Folder("tpl1"), "Default.aspx.define")));
             Assert.False(File.Exists(Path.Combine(Folder("tpl1"), "App_Data", "Db.bak")));
 
-            string pkg = Path.Combine(app.RuntimeDir, "pkg");
-            Directory.CreateDirectory(Path.Combine(pkg, "src", "news"));
-            File.WriteAllText(Path.Combine(pkg, "src", "news", "a.htm"), "<p>uploaded</p>");
-            Process.Start(new ProcessStartInfo(Path.Combine(ProgramFixture.Root, "stubs", "rar", "rar"), "a -r -ep1 -- " + pkg + "/up.rar " + pkg + "/src/") { UseShellExecute = false }).WaitForExit();
-            string reply = web.Upload("Admin/SiteManage/SiteOp.aspx?optype=create&newname=up1&newtitle=Up", "", new Dictionary<string, string>(), "package", "up.rar", File.ReadAllBytes(pkg + "/up.rar"));
+            byte[] package = app.Package("site", new Dictionary<string, string> { { "news/a.htm", "<p>uploaded</p>" } });
+            string reply = web.Upload("Admin/SiteManage/SiteOp.aspx?optype=create&newname=up1&newtitle=Up", "", new Dictionary<string, string>(), "package", "up.rar", package);
             Assert.Contains("name:'up1'", reply);
             Assert.True(File.Exists(Path.Combine(Folder("up1"), "news", "a.htm")));
 

@@ -72,6 +72,7 @@ namespace Tests
             string second = web.PostBack(url, first, new Dictionary<string, string> { { "__EVENTTARGET", "ColumnFields" }, { "__EVENTARGUMENT", "Page$2" } });
             Assert.Contains("<td>f7</td>", second);
             Assert.DoesNotContain("<td>sys_id</td>", second);
+            Assert.DoesNotContain("disabled", Regex.Match(second, "<input [^>]*id=\"btnAddField\"[^>]*>").Value);
         }
 
         [Fact]
@@ -153,6 +154,18 @@ namespace Tests
             Assert.Equal(1, Count("contcol"));
             Assert.DoesNotContain("first edited", html);
             Assert.Contains("<td>second</td>", html);
+        }
+
+        [Fact]
+        public void RealNumberIsStoredAsTyped()
+        {
+            NewColumn("realset", "realcol");
+            AddField("realcol", "price", "Price", "RealNumber");
+            string edit = "Admin/ColumnManage/ContentEdit.aspx?" + Site + "&colname=realcol&optype=";
+            web.Post(edit + "addcontent", new Dictionary<string, string> { { "ctrl_price", "2.5" }, { "btnSave", "保存" } });
+            Assert.Equal("2.5", SqlDbDo.ReadToStrValue(app.SqlConn("DefaultSite"), "select price from realcol where sys_id=1"));
+            web.Post(edit + "editcontent&recid=1", new Dictionary<string, string> { { "ctrl_price", "3.75" }, { "btnSave", "保存" } });
+            Assert.Equal("3.75", SqlDbDo.ReadToStrValue(app.SqlConn("DefaultSite"), "select price from realcol where sys_id=1"));
         }
 
         [Fact]

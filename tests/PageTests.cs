@@ -109,6 +109,9 @@ namespace Tests
             html = web.PostBack("Default.aspx", html, new Dictionary<string, string> { { id + "$tbTitle", "from the form" }, { id + "$btnAdd", "添加" } });
             Assert.Matches("<li>from the form</li>\\s*<li>older</li>", html);
             Assert.Equal(2, SqlDbDo.ReadToIntValue(app.SqlConn("DefaultSite"), "select count(*) from pagenews"));
+            // A row hidden in the content list is left out of the site's page.
+            SqlDbDo.RunCommand(app.SqlConn("DefaultSite"), "update pagenews set sys_hidden=-1 where title='older'");
+            Assert.DoesNotContain("<li>older</li>", web.Get("Default.aspx"));
         }
 
         [Fact]

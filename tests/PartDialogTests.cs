@@ -70,6 +70,7 @@ namespace Tests
             string html = web.Get(Dialog("PartConfig/StyleAdv", id));
             Assert.Contains(".news li{color:#808080;}", html);
             Assert.Contains("ContentAccess(this, &quot;list&quot;)", html);
+            Assert.Contains("// 新闻列表部件：列出所绑定栏目最新的若干条内容", html);
         }
 
         [Fact]

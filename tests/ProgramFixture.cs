@@ -34,11 +34,11 @@ namespace Tests
             Admin.Post("Admin/Login.aspx", new Dictionary<string, string> { { "tbLogName", "admin" }, { "tbPwd", "admin" }, { "btnLogin", "x" } });
         }
 
-        public Dictionary<string, string> InstallForm(string pwd, string button)
+        public Dictionary<string, string> InstallForm(string pwd, string button, string database = "DefaultSite")
         {
             return new Dictionary<string, string> {
                 { "tbServerName", "127.0.0.1," + SqlPort }, { "tbUserName", "sa" }, { "tbPwd", pwd },
-                { "tbDbName", "DefaultSite" }, { "tbSitePath", WebRoot }, { button, "x" } };
+                { "tbDbName", database }, { "tbSitePath", WebRoot }, { button, "x" } };
         }
 
         /// An archive made by the rar stand-in from the given files (relative path -> text), as a user's package.
@@ -114,7 +114,7 @@ namespace Tests
     {
         private readonly string baseUrl;
         private readonly CookieContainer cookies = new CookieContainer();
-        public string Url;
+        public string Url, ContentType;
 
         public Browser(string baseUrl) { this.baseUrl = baseUrl; }
 
@@ -136,6 +136,7 @@ namespace Tests
             using (var reader = new StreamReader(resp.GetResponseStream(), Encoding.UTF8))
             {
                 Url = resp.ResponseUri.ToString();
+                ContentType = resp.ContentType;
                 return reader.ReadToEnd();
             }
         }

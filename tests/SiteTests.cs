@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.IO;
@@ -57,10 +58,16 @@ namespace Tests
         [Fact]
         public void RenamePauseAndRunChangeTitleAndState()
         {
-            Op("optype=create&newname=state1&newtitle=S");
-            Assert.Contains("title:'Renamed'", Op("optype=rensite&sitename=state1&newtitle=Renamed"));
-            Assert.Contains("state:'3',fullUrl:''", Op("optype=pause&sitename=state1"));
-            Assert.Contains("state:'2',fullUrl:'http", Op("optype=run&sitename=state1"));
+            // Names are found in any spelling: as created, in lower case, and as the sites file has it.
+            Assert.StartsWith("ok;[{name:'MixCase1',title:'S'", Op("optype=create&newname=MixCase1&newtitle=S"));
+            Assert.Contains("title:'Renamed'", Op("optype=rensite&sitename=MixCase1&newtitle=Renamed"));
+            Assert.Contains("state:'3',fullUrl:''", Op("optype=pause&sitename=mixcase1"));
+            Assert.Contains("state:'2',fullUrl:'http", Op("optype=run&sitename=MixCase1"));
+
+            Assert.Contains("title:'默认站点2'", Op("optype=rensite&sitename=DefaultSite&newtitle=默认站点2"));
+            Assert.Contains("title:'默认站点'", Op("optype=rensite&sitename=DefaultSite&newtitle=默认站点"));
+            Assert.Contains("state:'3'", Op("optype=pause&sitename=DefaultSite"));
+            Assert.Contains("state:'2'", Op("optype=run&sitename=DefaultSite"));
         }
 
         [Fact]
@@ -70,14 +77,17 @@ namespace Tests
             Assert.Contains("name:'copy1',title:'Copy',state:'2'", Op("optype=clone&sitename=orig1&newname=copy1&newtitle=Copy"));
             Assert.True(File.Exists(Path.Combine(Folder("copy1"), "App_Data", "ContentSource.define")));
             Assert.True(DbExists("copy1"));
+            // A taken name gives the next free one, and the answer tells of the site made.
+            Assert.Contains("name:'copy2',title:'Copy'", Op("optype=clone&sitename=orig1&newname=copy1&newtitle=Copy"));
         }
 
         [Fact]
         public void PublishWritesAPackage()
         {
             Op("optype=create&newname=pub1&newtitle=P");
+            string before = DateTime.Now.ToString("yyMMdd-HH");
             string reply = Op("optype=publish&sitename=pub1");
-            Assert.Matches("publishFile:'Download/PublishFiles/pub1_[0-9-]+\\.rar'", reply);
+            Assert.Matches("publishFile:'Download/PublishFiles/pub1_(" + before + "|" + DateTime.Now.ToString("yyMMdd-HH") + ")[0-9]{2}\\.rar'", reply);
             Assert.NotEmpty(Directory.GetFiles(Path.Combine(app.WebRoot, "Admin", "Download", "PublishFiles"), "pub1_*.rar"));
         }
 
@@ -110,6 +120,9 @@ namespace Tests
         {
             string before = SitesFile();
             Assert.StartsWith("error;-1;", Op("optype=bogus&sitename=DefaultSite"));
+            Assert.StartsWith("error;-1;", Op("optype=create&newname=&newtitle=Nameless"));
+            Assert.StartsWith("error;-1;", Op("optype=clone&sitename=DefaultSite&newname=&newtitle=Nameless"));
+            Assert.False(File.Exists(Path.Combine(app.WebRoot, "App_Data", ".mdf")));
             Assert.Equal(before, SitesFile());
         }
 

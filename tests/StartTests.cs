@@ -23,6 +23,7 @@ namespace Tests
         {
             Browser b = LogIn("admin");
             Assert.EndsWith("Admin/Default.aspx?sitename=DefaultSite", b.Url);
+            Assert.Equal("text/html; charset=utf-8", b.ContentType);
 
             var wrong = new Browser(app.Base);
             string html = wrong.Post("Admin/Login.aspx", new Dictionary<string, string> { { "tbLogName", "admin" }, { "tbPwd", "nope" }, { "btnLogin", "x" } });
@@ -78,6 +79,15 @@ namespace Tests
             string settings = File.ReadAllText(Path.Combine(app.WebRoot, "Admin", "App_Data", "CommmonConst.define"));
             Assert.Contains("value=\"server=127.0.0.1," + ProgramFixture.SqlPort + "; uid=sa; pwd=WebIntelli1; database=$_DbName_$\"", settings);
             Assert.Contains("dbName=\"DefaultSite\"", File.ReadAllText(Path.Combine(app.WebRoot, "App_Data", "WebSites.define")));
+
+            // The loaded DefaultSite moves to the database just installed, without a restart.
+            try
+            {
+                b.Post("Admin/Install/Install.aspx", app.InstallForm("WebIntelli1", "btnConfirm", "OtherDb"));
+                Assert.Contains("dbName:'OtherDb'", b.Get("Admin/SiteManage/SiteOp.aspx?optype=detail&sitename=DefaultSite"));
+            }
+            finally { b.Post("Admin/Install/Install.aspx", app.InstallForm("WebIntelli1", "btnConfirm")); }
+            Assert.Contains("dbName:'DefaultSite'", b.Get("Admin/SiteManage/SiteOp.aspx?optype=detail&sitename=DefaultSite"));
         }
     }
 }

@@ -209,7 +209,7 @@ namespace Allavia.WebIntelli.Common
                     case "RealNumber":
                         tb = ct as TextBox;
                         if (tb == null) return false;
-                        dr["value"] = Todo.ToInt32(tb.Text);
+                        dr["value"] = tb.Text;
                         break;
                     case "TextLine":
                         tb = ct as TextBox;

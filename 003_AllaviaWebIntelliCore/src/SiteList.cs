@@ -14,9 +14,10 @@ namespace Allavia.WebIntelli.Core
     {
         #region
         /// <summary>
-        /// Static, so every SiteList instance shares the same loaded sites.
+        /// Static, so every SiteList instance shares the same loaded sites. Names are matched
+        /// in any case, as the callers hand them out in more than one spelling.
         /// </summary>
-        static Dictionary<string, WebSite> sites = new Dictionary<string, WebSite>();
+        static Dictionary<string, WebSite> sites = new Dictionary<string, WebSite>(StringComparer.OrdinalIgnoreCase);
         /// <summary>
         /// 返回 name 站点的 WebSite 对象类型值。
         /// 若没有在站点列表中找到相应的对象， 

@@ -11,7 +11,7 @@ namespace Allavia.WebIntelli.Core
     public static class SiteManage
     {
         /// <summary>
-        /// Registry of all sites, keyed by lowercase site name. Every public method below
+        /// Registry of all sites, keyed by site name in any case. Every public method below
         /// lowercases its name argument before the lookup.
         /// </summary>
         private static SiteList sites;
@@ -257,11 +257,15 @@ namespace Allavia.WebIntelli.Core
         public static bool LoadSite(string siteName)
         {
             // Returns false only for an unknown name. Errors from Load propagate.
-            siteName = siteName.ToLower();
-            if (sites[siteName] == null)
+            WebSite site = sites[siteName];
+            if (site == null)
                 return false;
 
-            sites[siteName].Load(siteName);
+            // A loaded object cannot load again: a new one reads the record and takes its place.
+            WebSite newSite = new WebSite(site.IISDomain);
+            newSite.Load(site.Name);
+            sites.Remove(siteName);
+            sites.Add(site.Name, newSite);
             return true;
         }
 

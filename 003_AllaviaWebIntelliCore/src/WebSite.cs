@@ -739,7 +739,7 @@ namespace Allavia.WebIntelli.Core
                         tmpPath2 = tmpRootPath + ud;
                         FileDo.SureInexists(tmpPath2);
                     }
-                string publishFile=_DownloadPath+ "PublishFiles\\" + _name + "_" + System.DateTime.Now.ToString("yyMMdd-hhmm") + ".rar";
+                string publishFile=_DownloadPath+ "PublishFiles\\" + _name + "_" + System.DateTime.Now.ToString("yyMMdd-HHmm") + ".rar";
                 FolderDo.SureExists(_DownloadPath);
                 FolderDo.SureExists(_DownloadPath+"PublishFiles");
                 Common.Common.CompressFolder(tmpRootPath, publishFile);

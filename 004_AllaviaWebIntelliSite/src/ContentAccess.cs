@@ -108,7 +108,7 @@ namespace Allavia.WebIntelli.Site
         /// </summary>
         public DataTable Read(string query, string colNameMode)
         {
-            bool isAdminMode = true;
+            bool isAdminMode = false;
             
             // 为了生成的SQL语句，许多元数据(column、field)，
             if (_dbName == "" || _colName == "" || _virColXdn == null || _colXdn == null)

@@ -31,16 +31,15 @@ public partial class ColumnManage_ColumnEdit : System.Web.UI.Page
             return;
         }
         columns = site.Columns;
-        // 分页回发时也需要栏目对象
-        if (IsPostBack)
-            return;
         string colPath = columns.GetColumnPath(colName);
         if (colPath == "")
         {
             lbInfo.Text = "栏目打开失败，未找到指定栏目!";
             return;
         }
-        Bind();
+        // 分页回发时也需要栏目对象，表格由分页事件绑定
+        if (!IsPostBack)
+            Bind();
 
         //显示栏目路径
         lbColumnPath.Text = "[" + colPath + "]";

@@ -66,15 +66,17 @@ public partial class SiteManage_SiteOp : System.Web.UI.Page {
                     string newName = Allavia.Quick.NowRequest.Get("newname");
                     string newTitle = Allavia.Quick.NowRequest.Get("newtitle");
                     Allavia.Quick.Todo.DebugOut(@"网站Clone: newName=" + newName + "newTitle=" + newTitle);
-                    if (newName != "" || newTitle != "" ) {
-                        Allavia.WebIntelli.Core.SiteManage.CloneSite(siteName, newName, newTitle, Request.Url.Authority);
-                        resultJson = GetJosnFullMsg(newName);
-                    }
+                    if (newName == "")
+                        throw new Allavia.Quick.InnerAppExp("", "请求参数错误：新站点名称为空", -1);
+                    Allavia.WebIntelli.Core.WebSite cloneSite = Allavia.WebIntelli.Core.SiteManage.CloneSite(siteName, newName, newTitle, Request.Url.Authority);
+                    resultJson = GetJosnFullMsg(cloneSite.Name);
                     break;
                 case "create":
                     string createName = Allavia.Quick.NowRequest.Get("newname");
                     string createTitle = Allavia.Quick.NowRequest.Get("newtitle");
                     string tempName = Allavia.Quick.NowRequest.Get("tempname");
+                    if (createName == "")
+                        throw new Allavia.Quick.InnerAppExp("", "请求参数错误：新站点名称为空", -1);
                     Allavia.WebIntelli.Core.WebSite newSite;
                     if (tempName != "") {
                         newSite = Allavia.WebIntelli.Core.SiteManage.CreateSiteByTemplate(createName, createTitle, tempName, Request.Url.Authority);

@@ -55,6 +55,8 @@ public partial class Admin_Install_Install : System.Web.UI.Page
         XmlDoc csdf = new XmlDoc(SiteCore.SitePath.CSDFile);
         csdf.RootElem.SetAttr("dbName", dbName);
         csdf.Save();
+        //4.已加载的默认站点改用刚写入的数据库
+        SiteManage.LoadSite("DefaultSite");
 
         Response.Redirect("~/Default.aspx");
 

@@ -1,4 +1,4 @@
-<%@ Control Language="C#" %>
+﻿<%@ Control Language="C#" %>
 <%@ Import Namespace="System.Data" %>
 <%@ Import Namespace="Allavia.WebIntelli.Site" %>
 <script runat="server">

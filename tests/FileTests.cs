@@ -49,6 +49,9 @@ namespace Tests
             NewFolder("ops2");
             Assert.Equal("ok;", Op("optype=copyfolder&srcpath=" + Enc("~\\ops1\\") + "&dstpath=" + Enc("~\\ops2\\")));
             Assert.True(File.Exists(Full("ops2/ops1/~ap.aspx")));
+            // A second paste onto the taken name makes the next free name.
+            Assert.Equal("ok;", Op("optype=copyfolder&srcpath=" + Enc("~\\ops1\\") + "&dstpath=" + Enc("~\\ops2\\")));
+            Assert.True(File.Exists(Full("ops2/ops2/~ap.aspx")));
             Assert.Equal("ok;", Op("optype=movefolder&srcpath=" + Enc("~\\ops2\\ops1\\") + "&dstpath=" + Enc("~\\ops1\\")));
             Assert.True(Directory.Exists(Full("ops1/ops1")));
             Assert.False(Directory.Exists(Full("ops2/ops1")));
@@ -76,12 +79,14 @@ namespace Tests
             Assert.NotEmpty(Directory.GetFiles(app.WebRoot, "Default?*.aspx.define"));
 
             NewFolder("conv");
-            string html = "<html><head><title>Converted</title><meta name=\"keywords\" content=\"k1\"></head>"
+            string html = "<html><head><title>Converted</title><meta name=\"keywords\" content=\"k1\">"
+                + "<script src=\"js/app.js\"></script><link href=\"../css/common.css\" rel=\"stylesheet\" type=\"text/css\" /></head>"
                 + "<body><h1>Made from HTML</h1><div id=\"partcase_1\" runat=\"server\"></div></body></html>";
             web.Upload("Admin/FileManage/Upload.aspx?sitename=DefaultSite&dstpath=" + Enc("~\\conv\\"), web.Get("Admin/FileManage/Upload.aspx?sitename=DefaultSite&dstpath=" + Enc("~\\conv\\")),
                 new Dictionary<string, string> { { "btnOK", "上传" } }, "FileUpload1", "page.htm", Encoding.ASCII.GetBytes(html));
             Assert.Equal("ok;", Op("optype=convert&path=" + Enc("~\\conv\\page.htm")));
             Assert.Contains("<panel id=\"partcase_1\"", File.ReadAllText(Full("conv/page.aspx.define")));
+            Assert.Contains("js*~/conv/js/app.js|css*~/css/common.css", File.ReadAllText(Full("conv/page.aspx.define")));
             string page = web.Get("conv/page.aspx");
             Assert.Contains("<title>Converted</title>", page);
             Assert.Contains("<h1>Made from HTML</h1>", page);

@@ -79,6 +79,10 @@ namespace Tests
             Assert.Equal("~parts/List/img/x.gif", url);
             Assert.False(MappingPath.BySiteVirPath(out url, "img/x.gif", "~/p.aspx", ref rel));
             Assert.Equal("http://host/a/b", MappingPath.ByAutoPage(@"http:\\host\a\b", "~/p.aspx"));
+            // Page-relative paths, short folder names among them, become site paths.
+            Assert.Equal("~/m/b/a/x.css", MappingPath.ToSiteVirPath("a/x.css", "~/m/b/p.htm"));
+            Assert.Equal("~/m/x.css", MappingPath.ToSiteVirPath("../x.css", "~/m/b/p.htm"));
+            Assert.Equal("~/css/common.css", MappingPath.ToSiteVirPath("../../css/common.css", "~/m/b/p.htm"));
         }
 
         [Fact]

@@ -135,6 +135,8 @@ namespace Allavia.Quick
 					failFiles.Add("无法创建目标文件夹" + dstFolderPath, -1);
 					return;
 				}
+				// 任何子文件夹或文件失败，则整个复制失败
+				bool failed = false;
 				string[] childDirList = Directory.GetDirectories(srcFolderPath);
 				if (childDirList.Length > 0 && isCopySub)
 				{
@@ -142,6 +144,7 @@ namespace Allavia.Quick
 					{
 						string childDstName = dstFolderPath + "\\" + Path.GetFileName(childFolderPath);
 						Copy(childFolderPath, childDstName, failFiles, true);
+						failed |= !failFiles.IsOK;
 					}
 				}
 
@@ -159,10 +162,12 @@ namespace Allavia.Quick
 						catch
 						{
 							failFiles.Add(fileFullName, -1);
+							failed = true;
 						}
 					}
 				}
-				failFiles.Success();
+				if (!failed)
+					failFiles.Success();
 			}
 			catch (Exception e)
 			{

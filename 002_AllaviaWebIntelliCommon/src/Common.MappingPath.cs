@@ -16,7 +16,7 @@ namespace Allavia.WebIntelli.Common
         // 站点虚拟路径
         private static System.Text.RegularExpressions.Regex sitevirRg = new System.Text.RegularExpressions.Regex(@"^(~\/)(.*)$");
         // 页面相对路径，分离出相对部分（“../”和“./”）与其后的路径
-        private static System.Text.RegularExpressions.Regex pageRelRg1 = new System.Text.RegularExpressions.Regex(@"^(?:./)?(../)*((?:[^\/]+/)*.*)$", System.Text.RegularExpressions.RegexOptions.Compiled);
+        private static System.Text.RegularExpressions.Regex pageRelRg1 = new System.Text.RegularExpressions.Regex(@"^(?:\./)?(\.\./)*((?:[^\/]+/)*.*)$", System.Text.RegularExpressions.RegexOptions.Compiled);
         private static System.Text.RegularExpressions.Regex siteVirRg1 = new System.Text.RegularExpressions.Regex(@"^(?:~/)(([^\/]+/)*)", System.Text.RegularExpressions.RegexOptions.Compiled);
         // 组件虚拟路径
         private static System.Text.RegularExpressions.Regex partvirRg = new System.Text.RegularExpressions.Regex(@"^(\$\/)(.*)$");
@@ -90,7 +90,7 @@ namespace Allavia.WebIntelli.Common
             System.Text.RegularExpressions.Match mc1 = pageRelRg1.Match(srcPath);
             if (!mc1.Success || mc1.Groups.Count < 2) return srcPath;
 
-            int count1 = mc1.Groups.Count - 2;
+            int count1 = mc1.Groups[1].Captures.Count;
             string path1;
             if (count1 == 1 && (mc1.Groups[1] == null || mc1.Groups[1].Value == ""))
             {
@@ -99,7 +99,7 @@ namespace Allavia.WebIntelli.Common
             }
             else
             {
-                path1 = mc1.Groups[count1 + 1].Value.Trim();
+                path1 = mc1.Groups[2].Value.Trim();
             }
 
             FileDo.RegularPath(ref pageVirPath, false);

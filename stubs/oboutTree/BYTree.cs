@@ -1,6 +1,7 @@
 // Stand-in for the obout tree control (BYXX_oboutTree.BYTree), which cannot be had here.
 // It keeps the nodes it is given and writes them as nested <ul> lists, each node's HTML as given.
-// A node with a sub-tree URL gets an empty list that loads that URL's output when it is opened.
+// A node with a sub-tree URL gets an empty list that loads that URL's output when it is opened;
+// a node that can open shows a +/- sign, and a click on its sign or its HTML opens or closes it.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -59,7 +60,7 @@ namespace BYXX_oboutTree
             sb.Append("<script type=\"text/javascript\">function byTreeToggle(a){var li=a.parentNode,ul=li.getElementsByTagName('ul')[0];"
                 + "if(!ul)return;var u=li.getAttribute('data-url');if(u&&!li.getAttribute('data-loaded')){li.setAttribute('data-loaded','1');"
                 + "var x=new XMLHttpRequest();x.open('GET',u,false);x.send(null);ul.innerHTML=x.responseText;}"
-                + "ul.style.display=ul.style.display=='none'?'':'none';}</script>");
+                + "ul.style.display=ul.style.display=='none'?'':'none';li.firstChild.lastChild.innerHTML=ul.style.display=='none'?'+':'-';}</script>");
             sb.Append("<ul class=\"bytree\">");
             WriteNode(sb, root, iconsPath);
             sb.Append("</ul>");
@@ -71,9 +72,12 @@ namespace BYXX_oboutTree
             sb.Append("<li id=\"").Append(node.Id).Append("\"");
             if (!string.IsNullOrEmpty(node.SubTreeUrl)) sb.Append(" data-url=\"").Append(node.SubTreeUrl).Append("\"");
             sb.Append("><a href=\"javascript:void(0)\" onclick=\"byTreeToggle(this)\">");
-            if (!string.IsNullOrEmpty(node.Icon)) sb.Append("<img src=\"").Append(iconsPath).Append(node.Icon).Append("\" alt=\"\" />");
-            sb.Append("</a>").Append(node.Html);
-            if (node.Children.Count > 0 || !string.IsNullOrEmpty(node.SubTreeUrl))
+            if (!string.IsNullOrEmpty(node.Icon)) sb.Append("<img src=\"").Append(iconsPath).Append("/").Append(node.Icon).Append("\" alt=\"\" />");
+            bool openable = node.Children.Count > 0 || !string.IsNullOrEmpty(node.SubTreeUrl);
+            sb.Append("<b>").Append(openable ? (node.Expanded ? "-" : "+") : "").Append("</b></a>");
+            if (openable) sb.Append("<span onclick=\"byTreeToggle(this)\">").Append(node.Html).Append("</span>");
+            else sb.Append(node.Html);
+            if (openable)
             {
                 sb.Append("<ul").Append(node.Expanded ? "" : " style=\"display:none\"").Append(">");
                 WriteChildren(sb, node, iconsPath);

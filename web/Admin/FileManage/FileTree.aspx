@@ -31,15 +31,20 @@ function ShowMenu(menu) {
     return false;
 }
 // File/Operate.aspx decodes its paths once more, so they are sent encoded twice.
-function op(optype, query) {
+function call(optype, query) {
     var x = new XMLHttpRequest();
     x.open('GET', '../File/Operate.aspx?sitename=' + encodeURIComponent(site) + '&optype=' + optype + '&' + query, false);
     x.send(null);
     if (x.responseText.indexOf('ok;') != 0) alert(x.responseText);
-    location.reload();
+    return x.responseText.indexOf('ok;') == 0;
 }
+function op(optype, query) { call(optype, query); location.reload(); }
 function ask(text, value) { var v = prompt(text, value || ''); return v ? encodeURIComponent(v) : null; }
-function addFolder() { op('addfolder', 'path=' + encodeURIComponent(encodeURIComponent(node.id + (prompt('文件夹名称', '') || '')))); }
+// addfolder makes a folder of the default name in the chosen folder, which then takes the typed name.
+function addFolder() {
+    var name = ask('文件夹名称');
+    if (name && call('addfolder', 'path=' + p())) op('renfolder', 'path=' + encodeURIComponent(encodeURIComponent(node.id + '新建文件夹\\')) + '&newname=' + name);
+}
 function renFolder() { var n = ask('新名称', node.getAttribute('value')); if (n) op('renfolder', 'path=' + p() + '&newname=' + n); }
 function renFile() { var n = ask('新名称', node.getAttribute('value')); if (n) op('renfile', 'path=' + p() + '&newname=' + n); }
 function delFolder() { if (confirm('删除文件夹?')) op('delfolder', 'path=' + p()); }
@@ -56,8 +61,9 @@ function upload() {
     var t = setInterval(function () { if (w.closed) { clearInterval(t); location.reload(); } }, 500);
 }
 function attributes() { window.open('../PageMgmt/PageAttributes.aspx?sitename=' + encodeURIComponent(site) + '&pagepath=' + encodeURIComponent(node.id)); }
-function File_OnDblClick(kind) {
-    var e = window.event, el = e.target || e.srcElement, q = 'sitename=' + encodeURIComponent(site) + '&path=' + encodeURIComponent(el.id);
+function File_OnDblClick(kind) { var e = window.event; node = e.target || e.srcElement; openEditor(kind); }
+function openEditor(kind) {
+    var q = 'sitename=' + encodeURIComponent(site) + '&path=' + encodeURIComponent(node.id);
     if (kind == 'HtmlEdit') window.open('../PageEdit/HtmlCode.aspx?' + q);
     else if (kind == 'CssEdit') window.open('../PageEdit/CssEdit.aspx?' + q);
     else window.open('../WebSiteManage/MainPageEditor.aspx?' + q);

@@ -44,6 +44,9 @@ namespace Tests
             Assert.EndsWith("Admin/Default.aspx?sitename=DefaultSite", b.Url);
             Assert.Contains("ColumnManage/ColumnTree.aspx?sitename=DefaultSite", html);
             Assert.Contains("FileManage/FileTree.aspx?sitename=DefaultSite", html);
+            // The console's script runs the site operations and opens the password dialog as a window.
+            Assert.Contains("'SiteManage/SiteOp.aspx?optype=create&newname='", html);
+            Assert.Contains("window.open('ChangePwd.aspx'", html);
         }
 
         [Fact]

@@ -136,11 +136,18 @@ namespace Tests
             Assert.Contains("name=\"hfPagePath\" value=\"~\\Default.aspx\"", html);
             Assert.Contains("name=\"hfSiteRootUrl\" value=\"http://127.0.0.1:" + ProgramFixture.WebPort + "/\"", html);
             Assert.Contains("name=\"hfFactoryRootUrl\" value=\"http://127.0.0.1:" + ProgramFixture.WebPort + "/Admin/\"", html);
+            // The editor's script decorates the framed page and offers the toolbox's parts.
+            Assert.Contains("function _PageFrame_DomLoaded()", html);
+            Assert.Contains("<option value=\"NewsList\">新闻列表</option>", html);
+            Assert.Contains("name=\"hfSiteRootUrl\" value=\"http://127.0.0.1:" + ProgramFixture.WebPort + "/\"",
+                web.Get("Admin/WebSiteManage/CssEdit.aspx?sitename=DefaultSite&path=~%5Ccss%5Ccommon.css"));
 
-            web.Get("Admin/SiteManage/SiteOp.aspx?optype=create&newname=cssite&newtitle=C");
+            web.Get("Admin/SiteManage/SiteOp.aspx?optype=create&newname=cssite&newtitle=C&tempname=basic");
             html = web.Get("Admin/WebSiteManage/CssEdit.aspx?sitename=cssite&path=~%5Ccss%5Ccommon.css");
             Assert.Contains("name=\"hfPagePath\" value=\"~\\css\\common.css\"", html);
             Assert.Contains("name=\"hfSiteRootUrl\" value=\"http://127.0.0.1:" + ProgramFixture.WebPort + "/cssite/\"", html);
+            Assert.Contains("name=\"hfSiteRootUrl\" value=\"http://127.0.0.1:" + ProgramFixture.WebPort + "/cssite/\"",
+                web.Get("Admin/WebSiteManage/MainPageEditor.aspx?sitename=cssite&path=~%5CDefault.aspx"));
             Assert.Contains("文件打开失败，未找到指定文件!", web.Get("Admin/WebSiteManage/CssEdit.aspx?sitename=cssite&path=~%5Cnone.css"));
         }
     }

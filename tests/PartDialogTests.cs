@@ -42,6 +42,7 @@ namespace Tests
             Assert.Contains("<a class=\"b_link\" href=\"http://example.invalid/more\" target=\"_self\">More</a>", ctrl);
             Assert.Contains("margin-top:2px; margin-left:3px; margin-right:4px; margin-bottom:5px; width:300px;", ctrl);
             Assert.True(File.Exists(Path.Combine(app.WebRoot, "~PBT_Res", "image", "simple_00aa00.gif")));
+            Assert.Contains("style=\"background:#00aa00\"", web.Get(Dialog("PartConfig/Style", id)));
 
             string html = web.Get("Default.aspx");
             Assert.Contains("#P" + id + " .b_head{background:url('~PBT_Res/image/simple_00aa00.gif')", html);

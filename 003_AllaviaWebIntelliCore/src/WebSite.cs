@@ -326,8 +326,13 @@ namespace Allavia.WebIntelli.Core
             get
             {
                 // Returns an address only while the site is running and both the domain and the
-                // virtual directory name are known. Otherwise it returns "".
-                if (_iisDomain == "" || _vdName == "" || _state != WebSiteState.Runing)
+                // virtual directory name are known. Otherwise it returns "". A site whose folder
+                // is the run-sites root itself (DefaultSite) is served at the domain's root.
+                if (_iisDomain == "" || _state != WebSiteState.Runing)
+                    return "";
+                if (folderName == "")
+                    return "http://" + _iisDomain + "/";
+                if (_vdName == "")
                     return "";
                 return "http://" + _iisDomain + "/" + _vdName + "/";
             }

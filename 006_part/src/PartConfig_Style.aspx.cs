@@ -96,7 +96,7 @@ public partial class PartConfig_Style : System.Web.UI.Page
             }
             sltBdColor.Value = value;
             hfBdColor.Value = value;
-            sltBdColor.Attributes.Add("style", "background:" + value);  //颜色选择框色彩
+            sltBdColor.Attributes.Add("style", "background:#" + value.TrimStart('#'));  //颜色选择框色彩
 
 
             lstMoreLinkMode.SelectedValue = DataDo.Get("moreLink_Mode", nvc);           //链接模式

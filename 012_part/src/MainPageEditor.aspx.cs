@@ -44,9 +44,9 @@ public partial class RenderAdmin_WebSiteManage_MainPageEditor : System.Web.UI.Pa
                     else
                     {
                         hfPagePath.Value=virPath;
-                        // Both URLs come from Common rather than from the found site, unlike the
-                        // stylesheet editor, which uses the site's FullUrl.
-                        hfSiteRootUrl.Value = Common.GetSiteRootUrl();
+                        // The page is framed from the found site's own address, as in the
+                        // stylesheet editor; the factory URL comes from Common.
+                        hfSiteRootUrl.Value = webSite.FullUrl;
                         hfFactoryRootUrl.Value = Common.GetFactoryFullUrl();
                     }
                 }

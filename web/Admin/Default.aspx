@@ -48,7 +48,7 @@ function cloneSite(name) {
 }
 function publish(name) {
     var r = siteOp('publish', name);
-    if (r) document.getElementById('detail').innerHTML = '发布包：<a id="package" href="' + esc(r[0].publishFile) + '">' + esc(r[0].publishFile) + '</a>';
+    if (r) document.getElementById('detail').innerHTML = '发布包：<a id="publishLink" href="' + esc(r[0].publishFile) + '">' + esc(r[0].publishFile) + '</a>';
 }
 function createSite() {
     var f = document.getElementById('create'), file = document.getElementById('package').files[0], body = null;

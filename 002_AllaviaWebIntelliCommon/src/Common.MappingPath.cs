@@ -90,17 +90,9 @@ namespace Allavia.WebIntelli.Common
             System.Text.RegularExpressions.Match mc1 = pageRelRg1.Match(srcPath);
             if (!mc1.Success || mc1.Groups.Count < 2) return srcPath;
 
+            // 相对部分“../”的个数，及其后的路径
             int count1 = mc1.Groups[1].Captures.Count;
-            string path1;
-            if (count1 == 1 && (mc1.Groups[1] == null || mc1.Groups[1].Value == ""))
-            {
-                count1 = 0;
-                path1 = mc1.Groups[2].Value.Trim();
-            }
-            else
-            {
-                path1 = mc1.Groups[2].Value.Trim();
-            }
+            string path1 = mc1.Groups[2].Value.Trim();
 
             FileDo.RegularPath(ref pageVirPath, false);
             System.Text.RegularExpressions.Match mc2 = siteVirRg1.Match(pageVirPath);

@@ -75,10 +75,10 @@ namespace BYXX_oboutTree
             if (!string.IsNullOrEmpty(node.Icon)) sb.Append("<img src=\"").Append(iconsPath).Append("/").Append(node.Icon).Append("\" alt=\"\" />");
             bool openable = node.Children.Count > 0 || !string.IsNullOrEmpty(node.SubTreeUrl);
             sb.Append("<b>").Append(openable ? (node.Expanded ? "-" : "+") : "").Append("</b></a>");
-            if (openable) sb.Append("<span onclick=\"byTreeToggle(this)\">").Append(node.Html).Append("</span>");
-            else sb.Append(node.Html);
-            if (openable)
+            if (!openable) sb.Append(node.Html);
+            else
             {
+                sb.Append("<span onclick=\"byTreeToggle(this)\">").Append(node.Html).Append("</span>");
                 sb.Append("<ul").Append(node.Expanded ? "" : " style=\"display:none\"").Append(">");
                 WriteChildren(sb, node, iconsPath);
                 sb.Append("</ul>");

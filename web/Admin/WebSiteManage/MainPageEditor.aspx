@@ -13,12 +13,17 @@ function loadPage() {
     if (root == '' || page == '') return;
     field('pageFrame').src = root + page.replace(/^~[\\\/]/, '').replace(/\\/g, '/') + '?mode=edit&t=' + new Date().getTime();
 }
+// The answer of a factory page for this page of this site.
+function factoryGet(page, query) {
+    var x = new XMLHttpRequest();
+    x.open('GET', field('hfFactoryRootUrl').value + page + '?' + pageQuery() + '&' + query, false);
+    x.send(null);
+    return x.responseText;
+}
 // PageEditOp.aspx answers "ok;..." or "error;...": an error is shown, a change shows the page again.
 function pageOp(optype, query) {
-    var x = new XMLHttpRequest();
-    x.open('GET', field('hfFactoryRootUrl').value + 'PageEditOp.aspx?' + pageQuery() + '&optype=' + optype + '&' + query, false);
-    x.send(null);
-    if (x.responseText.indexOf('ok;') != 0) alert(x.responseText);
+    var answer = factoryGet('PageEditOp.aspx', 'optype=' + optype + '&' + query);
+    if (answer.indexOf('ok;') != 0) alert(answer);
     loadPage();
 }
 // A part dialog in its own window; the page is shown again when it closes.
@@ -28,10 +33,7 @@ function openDialog(page, query) {
 }
 // The content dialog lists the column the part is bound to, as the bind dialog shows it.
 function openContent(query) {
-    var x = new XMLHttpRequest();
-    x.open('GET', field('hfFactoryRootUrl').value + 'PartMgmt/BindContent.aspx?' + pageQuery() + '&' + query, false);
-    x.send(null);
-    var m = /id="hfOldName"[^>]*value="([^"]+)"/.exec(x.responseText);
+    var m = /id="hfOldName"[^>]*value="([^"]+)"/.exec(factoryGet('PartMgmt/BindContent.aspx', query));
     if (m) openDialog('PartConfig/ContentList.aspx', 'colname=' + encodeURIComponent(m[1]));
     else alert('部件未绑定栏目');
 }
@@ -47,16 +49,12 @@ function link(doc, bar, label, action) {
 function _PageFrame_DomLoaded() {
     var doc = frameDoc();
     if (doc.readyState == 'loading') { doc.addEventListener('DOMContentLoaded', _PageFrame_DomLoaded); return; }
-    if (doc.getElementById('editorReady')) return;
     var panels = doc.querySelectorAll('[id^=partcase_]');
     for (var i = 0; i < panels.length; i++) {
         var panel = panels[i], parts = panel.querySelectorAll('[partId]');
         for (var j = 0; j < parts.length; j++) partBar(doc, panel, parts[j], j, parts.length);
         panelBar(doc, panel);
     }
-    var mark = doc.createElement('span');
-    mark.id = 'editorReady';
-    doc.body.appendChild(mark);
 }
 function partBar(doc, panel, part, index, count) {
     var id = part.getAttribute('partId'), q = 'ctrlid=' + encodeURIComponent(id), bar = doc.createElement('div');

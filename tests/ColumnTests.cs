@@ -40,6 +40,9 @@ namespace Tests
             string html = web.Get("Admin/ColumnManage/ColumnTree.aspx?" + Site);
             Assert.Contains("<span id='_.treeset' value = 'treeset' title='treesetT'", html);
             Assert.Contains("<span id='_.treeset.treecol' value = 'treecol' title='treesetT.treecolT'", html);
+            // A title with a quote stays text in the markup.
+            Assert.Equal("ok;", Op("optype=rencolset&path=_.treeset&newtitle=It's"));
+            Assert.Contains("<span id='_.treeset' value = 'treeset' title='It&#39;s'", web.Get("Admin/ColumnManage/ColumnTree.aspx?" + Site));
         }
 
         [Fact]
@@ -141,6 +144,11 @@ namespace Tests
             Assert.Contains("&lt;p&gt;rich &lt;b&gt;text&lt;/b&gt;&lt;/p&gt;</textarea>", web.Get(edit + "editcontent&recid=1"));
             web.Post(edit + "editcontent&recid=1", Row("first edited", "<p>rich</p>"));
             Assert.Equal("first edited", SqlDbDo.ReadToStrValue(app.SqlConn("DefaultSite"), "select headline from contcol where sys_id=1"));
+            // Two edit pages open at once: each saves its own record.
+            string page1 = web.Get(edit + "editcontent&recid=1");
+            web.Get(edit + "editcontent&recid=2");
+            web.PostBack(edit + "editcontent&recid=1", page1, Row("first edited", "<p>rich</p>"));
+            Assert.Equal("second", SqlDbDo.ReadToStrValue(app.SqlConn("DefaultSite"), "select headline from contcol where sys_id=2"));
 
             string list = "Admin/ColumnManage/ContentList.aspx?" + Site + "&colname=contcol";
             string html = web.Get(list);

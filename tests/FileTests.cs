@@ -34,6 +34,10 @@ namespace Tests
             foreach (string hidden in new[] { "Admin", "App_Data", "bin", "~PBT_Res", "~parts", "Web.config", "Default.aspx.define" })
                 Assert.DoesNotContain("value='" + hidden + "'", tree.Replace("value = '", "value='"));
             Assert.Contains("<span id='~\\css\\common.css' value='common.css'", web.Get("Admin/FileManage/FileTree.aspx?sitename=DefaultSite&path=%7e*css*"));
+            // A name with a quote stays text in the markup.
+            File.WriteAllText(Full("css/it's.txt"), "");
+            Assert.Contains("<span id='~\\css\\it&#39;s.txt' value='it&#39;s.txt'", web.Get("Admin/FileManage/FileTree.aspx?sitename=DefaultSite&path=%7e*css*"));
+            File.Delete(Full("css/it's.txt"));
 
             string folders = web.Get("Admin/CommonUI/FileTree.aspx?sitename=DefaultSite&optype=foldertree");
             Assert.Contains("<span id='~\\css\\'", folders);
@@ -52,6 +56,9 @@ namespace Tests
             // A second paste onto the taken name makes the next free name.
             Assert.Equal("ok;", Op("optype=copyfolder&srcpath=" + Enc("~\\ops1\\") + "&dstpath=" + Enc("~\\ops2\\")));
             Assert.True(File.Exists(Full("ops2/ops2/~ap.aspx")));
+            // A target outside the site is refused.
+            Assert.StartsWith("error;", Op("optype=copyfolder&srcpath=" + Enc("~\\ops1\\") + "&dstpath=" + Enc("~\\..\\")));
+            Assert.False(Directory.Exists("/ops1"));
             Assert.Equal("ok;", Op("optype=movefolder&srcpath=" + Enc("~\\ops2\\ops1\\") + "&dstpath=" + Enc("~\\ops1\\")));
             Assert.True(Directory.Exists(Full("ops1/ops1")));
             Assert.False(Directory.Exists(Full("ops2/ops1")));
@@ -76,7 +83,15 @@ namespace Tests
             Assert.Equal("ok;", Op("optype=freshpage&path=" + Enc("~\\Default.aspx")));
             Assert.StartsWith("error;", Op("optype=freshpage&path=" + Enc("~\\none.aspx")));
             Assert.Equal("ok;", Op("optype=clonepage&path=" + Enc("~\\Default.aspx")));
-            Assert.NotEmpty(Directory.GetFiles(app.WebRoot, "Default?*.aspx.define"));
+            int clones = Directory.GetFiles(app.WebRoot, "Default?*.aspx.define").Length;
+            Assert.NotEqual(0, clones);
+            // A part whose file is missing makes the clone fail, and no page is left behind.
+            string ascx = Full("~parts/NewsList/" + id + ".ascx");
+            byte[] kept = File.ReadAllBytes(ascx);
+            File.Delete(ascx);
+            Assert.StartsWith("error;", Op("optype=clonepage&path=" + Enc("~\\Default.aspx")));
+            File.WriteAllBytes(ascx, kept);
+            Assert.Equal(clones, Directory.GetFiles(app.WebRoot, "Default?*.aspx.define").Length);
 
             NewFolder("conv");
             string html = "<html><head><title>Converted</title><meta name=\"keywords\" content=\"k1\">"
@@ -101,6 +116,11 @@ namespace Tests
             string url = "Admin/FileManage/Upload.aspx?sitename=DefaultSite&dstpath=" + Enc("~\\upload1\\");
             Assert.Contains("window.returnValue = 'ok'", web.Upload(url, web.Get(url), new Dictionary<string, string> { { "btnOK", "上传" } }, "FileUpload1", "note.txt", Encoding.ASCII.GetBytes("hello")));
             Assert.Equal("hello", File.ReadAllText(Full("upload1/note.txt")));
+            // Folders in the sent file name are left out: the file lands in the target folder only.
+            File.WriteAllText(Full("victim.txt"), "original");
+            web.Upload(url, web.Get(url), new Dictionary<string, string> { { "btnOK", "上传" } }, "FileUpload1", "../../../../victim.txt", Encoding.ASCII.GetBytes("uploaded"));
+            Assert.Equal("original", File.ReadAllText(Full("victim.txt")));
+            Assert.Equal("uploaded", File.ReadAllText(Full("upload1/victim.txt")));
 
             byte[] package = app.Package("upload", new Dictionary<string, string> { { "inner/x.txt", "packed" } });
             web.Upload(url, web.Get(url), new Dictionary<string, string> { { "UploadCheck", "on" }, { "btnOK", "上传" } }, "FileUpload1", "p.rar", package);

@@ -1,5 +1,6 @@
 using System.Collections.Specialized;
 using System.IO;
+using System.Xml;
 using Allavia.Quick;
 using Allavia.WebIntelli.Common;
 using Allavia.WebIntelli.Core;
@@ -25,6 +26,9 @@ namespace Tests
             Assert.Equal(2.5f, Todo.ToFloat("2.5", 1f));
             Assert.Equal(1f, Todo.ToFloat(null, 1f));
             Assert.Equal(1f, Todo.ToFloat("x", 1f));
+            // A missing value gives the caller's default, as unparsable text does.
+            Assert.Equal(-2, Todo.ToInt32(null, -2));
+            Assert.Equal(7, DataDo.GetInt("missing", new NameValueCollection(), 7));
             Assert.True(Todo.IsIP("127.0.0.1"));
             Assert.False(Todo.IsIP("10.0.0.1, 10.0.0.2"));
             Assert.Equal("21232F297A57A5A743894AE4A801FC3", Todo.MD5("admin"));
@@ -83,6 +87,55 @@ namespace Tests
             Assert.Equal("~/m/b/a/x.css", MappingPath.ToSiteVirPath("a/x.css", "~/m/b/p.htm"));
             Assert.Equal("~/m/x.css", MappingPath.ToSiteVirPath("../x.css", "~/m/b/p.htm"));
             Assert.Equal("~/css/common.css", MappingPath.ToSiteVirPath("../../css/common.css", "~/m/b/p.htm"));
+            // The run-site copy maps the same way.
+            Assert.Equal("~/m/b/a/x.css", CommonCore.MappingPath.ToSiteVirPath("a/x.css", "~/m/b/p.htm"));
+            Assert.Equal("~/css/common.css", CommonCore.MappingPath.ToSiteVirPath("../../css/common.css", "~/m/b/p.htm"));
+        }
+
+        [Fact]
+        public void FolderCopyFailsWhenAnyChildFails()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "copy" + System.Guid.NewGuid().ToString("N"));
+            // One child folder's file is taken at the target, the other copies well; tried both
+            // ways round, as the folders are listed in no fixed order.
+            foreach (string taken in new[] { "a", "b" })
+            {
+                string src = Path.Combine(dir, "src" + taken), dst = Path.Combine(dir, "dst" + taken);
+                foreach (string child in new[] { "a", "b" })
+                {
+                    Directory.CreateDirectory(Path.Combine(src, child));
+                    File.WriteAllText(Path.Combine(src, child, "x.txt"), "new");
+                }
+                Directory.CreateDirectory(Path.Combine(dst, taken));
+                File.WriteAllText(Path.Combine(dst, taken, "x.txt"), "old");
+                Assert.False(FolderDo.Copy(src, dst));
+            }
+            Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public void PagedQueryKeepsTheWholeConditionTogether()
+        {
+            var q = new SelectQuery(true) { Select = "*", From = "news", Where = "a = 1 or a = 2", IdField = "sys_id", OrderBy = "sys_id" };
+            Assert.Contains("and (a = 1 or a = 2)", q.GetPagerSql(10, 1));
+        }
+
+        [Fact]
+        public void XmlCollectionsReadAndWriteAroundOtherNodes()
+        {
+            var doc = new XmlDocument();
+            doc.LoadXml("<r><!-- note --><p name=\"a\" value=\"1\"/></r>");
+            NameValueCollection all = new XmlElem(doc.DocumentElement).ReadChildNodesCol("", "name", "value");
+            Assert.Equal("1", all["a"]);
+            // ElviBex's copy: an empty node name writes to the child elements with that key.
+            Assert.True(new ElviBex.XmlDomNode(doc.DocumentElement).WriteCollection("", "name", "value", new NameValueCollection { { "a", "5" } }));
+            Assert.Equal("5", doc.DocumentElement.LastChild.Attributes["value"].Value);
+        }
+
+        [Fact]
+        public void AlertTextStaysOneScriptString()
+        {
+            Assert.Equal("a\\\\b\\r\\n＂<\\/script>", Todo.ConvertMsgForAlert("a\\b\r\n\"</script>"));
         }
 
         [Fact]
@@ -127,6 +180,11 @@ namespace Tests
             Assert.Equal("~/img/bd_ff0000.gif", GifColor.ChangeGif("ff0000", "missing.gif", "bd_*.gif", dir, dir, "~/img/"));
             Assert.Equal("808080", GifColor.RegularColorStr("nonsense"));
             Directory.Delete(dir, true);
+
+            // Lightness 0 is white; saturation stays within the HLS scale.
+            int grey = System.Drawing.Color.FromArgb(128, 128, 128).ToArgb();
+            Assert.Equal(System.Drawing.Color.White.ToArgb(), GifDll.RGB_LPercent(grey, 0));
+            GifDll.RGB_SPercent(System.Drawing.Color.FromArgb(255, 0, 0).ToArgb(), 150);
         }
     }
 }

@@ -67,6 +67,11 @@ namespace Tests
             html = web.Get("Default.aspx?mode=edit");
             Assert.Equal(before + 1, AccessCount());
             Assert.Contains("partId=\"" + id + "\" partName=\"NewsList\" partTitle=\"新闻列表\" partType=\"AspUcPart\" partFloat=\"False\"", html);
+
+            // Each selector of a rule keeps to the part.
+            string ctrl = HomePage.Ctrl(app, id), file = Path.Combine(app.WebRoot, "Default.aspx.define");
+            File.WriteAllText(file, HomePage.Define(app).Replace(ctrl, ctrl.Replace(".news li{", ".news li, .news p{")));
+            Assert.Contains("#P" + id + " .news li,#P" + id + " .news p{color:#808080;}", web.Get("Default.aspx"));
         }
 
         [Fact]
@@ -96,6 +101,10 @@ namespace Tests
             Assert.False(File.Exists(Path.Combine(app.WebRoot, "~parts", "NewsList", second + ".ascx")));
             Assert.StartsWith("error;", web.Get(op + "movectrl&panelid=partcase_1&idx=0"));
             Assert.StartsWith("error;", web.Get("~ap.aspx?partname=NewsList&pagepath=~/Default.aspx"));
+            Assert.Contains("PartName=&quot;x", web.Get("~ap.aspx?partname=%22x&pagepath=~/Default.aspx"));
+            // A part that cannot be placed leaves no control in the page.
+            Assert.StartsWith("error;", web.Get(op + "addctrl&partname=NoSuchPart&panelid=partcase_1&idx=0"));
+            Assert.DoesNotContain("name=\"NoSuchPart\"", HomePage.Define(app));
         }
 
         [Fact]

@@ -85,6 +85,10 @@ namespace Tests
             html = web.PostBack(dialog, html, new Dictionary<string, string> { { "hfNewName", "bindnews" }, { "__EVENTTARGET", "btnSelect" } });
             Assert.Contains("bind=\"bindnews\"", HomePage.Ctrl(app, id));
             Assert.Contains("<field name=\"title\" title=\"标题\" type=\"TextLine\" notNull=\"true\" bind=\"title\" />", HomePage.Ctrl(app, id));
+            // A column that does not exist is refused and the binding stays.
+            html = web.PostBack(dialog, html, new Dictionary<string, string> { { "hfNewName", "nosuchcol" }, { "__EVENTTARGET", "btnSelect" } });
+            Assert.Contains("绑定栏目出错!", html);
+            Assert.Contains("bind=\"bindnews\"", HomePage.Ctrl(app, id));
 
             // A column without the part's field: the dialog creates the missing field and binds it.
             web.Get("Admin/ColumnManage/ColumnOp.aspx?sitename=DefaultSite&optype=addcolumn&path=_&newname=barecol&newtitle=Bare");
@@ -96,6 +100,11 @@ namespace Tests
 
             HomePage.AddRow(app, "barecol", "bound row");
             Assert.Contains("<li>bound row</li>", web.Get("Default.aspx"));
+
+            // Without the dialog's session (expired, or the site not found) the buttons answer with a message.
+            var other = new Browser(app.Base);
+            string missing = "Admin/PartMgmt/BindContent.aspx?sitename=nosuchsite&pagepath=~%5CDefault.aspx&ctrlid=" + id;
+            Assert.Contains("保存出错!", other.Post(missing, new Dictionary<string, string> { { "btnConfirm", "确定" } }));
         }
 
         [Fact]

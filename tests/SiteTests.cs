@@ -42,10 +42,16 @@ namespace Tests
             Assert.True(File.Exists(Path.Combine(Folder("tpl1"), "Default.aspx.define")));
             Assert.False(File.Exists(Path.Combine(Folder("tpl1"), "App_Data", "Db.bak")));
 
-            byte[] package = app.Package("site", new Dictionary<string, string> { { "news/a.htm", "<p>uploaded</p>" } });
+            string define = File.ReadAllText(Path.Combine(ProgramFixture.Root, "web", "Default.aspx.define"));
+            byte[] package = app.Package("site", new Dictionary<string, string> { { "news/a.htm", "<p>uploaded</p>" }, { "news/p.aspx", "" }, { "news/p.aspx.define", define } });
             string reply = web.Upload("Admin/SiteManage/SiteOp.aspx?optype=create&newname=up1&newtitle=Up", "", new Dictionary<string, string>(), "package", "up.rar", package);
             Assert.Contains("name:'up1'", reply);
             Assert.True(File.Exists(Path.Combine(Folder("up1"), "news", "a.htm")));
+            // The package's pages are registered with the site.
+            Assert.Equal("ok;", web.Get("Admin/File/Operate.aspx?sitename=up1&optype=freshpage&path=" + System.Uri.EscapeDataString("~\\news\\p.aspx")));
+            // A package that does not unpack is not taken as the site's source.
+            web.Upload("Admin/SiteManage/SiteOp.aspx?optype=create&newname=bad1&newtitle=Bad", "", new Dictionary<string, string>(), "package", "bad.rar", System.Text.Encoding.ASCII.GetBytes("not an archive"));
+            Assert.DoesNotMatch("<site name=\"bad1\"[^>]*template=\"_Upload\"", SitesFile());
 
             foreach (string site in new[] { "base1", "tpl1", "up1" })
             {
@@ -61,6 +67,7 @@ namespace Tests
             // Names are found in any spelling: as created, in lower case, and as the sites file has it.
             Assert.StartsWith("ok;[{name:'MixCase1',title:'S'", Op("optype=create&newname=MixCase1&newtitle=S"));
             Assert.Contains("title:'Renamed'", Op("optype=rensite&sitename=MixCase1&newtitle=Renamed"));
+            Assert.Contains("title:'It\\u0027s'", Op("optype=rensite&sitename=MixCase1&newtitle=It's"));
             Assert.Contains("state:'3',fullUrl:''", Op("optype=pause&sitename=mixcase1"));
             Assert.Contains("state:'2',fullUrl:'http", Op("optype=run&sitename=MixCase1"));
 
@@ -89,6 +96,7 @@ namespace Tests
             string reply = Op("optype=publish&sitename=pub1");
             Assert.Matches("publishFile:'Download/PublishFiles/pub1_(" + before + "|" + DateTime.Now.ToString("yyMMdd-HH") + ")[0-9]{2}\\.rar'", reply);
             Assert.NotEmpty(Directory.GetFiles(Path.Combine(app.WebRoot, "Admin", "Download", "PublishFiles"), "pub1_*.rar"));
+            Assert.Matches("<site name=\"pub1\"[^>]*publishFile=\"[^\"]*pub1_[0-9-]+\\.rar\"", SitesFile());
         }
 
         [Fact]

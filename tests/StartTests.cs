@@ -82,6 +82,8 @@ namespace Tests
             string settings = File.ReadAllText(Path.Combine(app.WebRoot, "Admin", "App_Data", "CommmonConst.define"));
             Assert.Contains("value=\"server=127.0.0.1," + ProgramFixture.SqlPort + "; uid=sa; pwd=WebIntelli1; database=$_DbName_$\"", settings);
             Assert.Contains("dbName=\"DefaultSite\"", File.ReadAllText(Path.Combine(app.WebRoot, "App_Data", "WebSites.define")));
+            // The site path as entered is the one written.
+            Assert.Contains("name=\"AllSitesRootPath\" value=\"" + app.WebRoot + "\"", settings);
 
             // The loaded DefaultSite moves to the database just installed, without a restart.
             try
@@ -91,6 +93,16 @@ namespace Tests
             }
             finally { b.Post("Admin/Install/Install.aspx", app.InstallForm("WebIntelli1", "btnConfirm")); }
             Assert.Contains("dbName:'DefaultSite'", b.Get("Admin/SiteManage/SiteOp.aspx?optype=detail&sitename=DefaultSite"));
+        }
+
+        [Fact]
+        public void InstallAfterSetupNeedsTheAdmin()
+        {
+            var anonymous = new Browser(app.Base);
+            anonymous.Get("Admin/Install/Install.aspx");
+            Assert.EndsWith("Admin/Login.aspx", anonymous.Url);
+            anonymous.Post("Admin/Install/Install.aspx", app.InstallForm("WebIntelli1", "btnConfirm", "Hijacked"));
+            Assert.DoesNotContain("Hijacked", File.ReadAllText(Path.Combine(app.WebRoot, "App_Data", "WebSites.define")));
         }
     }
 }

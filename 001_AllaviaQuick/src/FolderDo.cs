@@ -94,8 +94,7 @@ namespace Allavia.Quick
 						Delete(fi.FullName);
 					}
 				}
-				RemoveDirectory(srcFolder);
-				return true;
+				return RemoveDirectory(srcFolder);
 			}
 			catch (Exception e)
 			{
@@ -135,7 +134,7 @@ namespace Allavia.Quick
 					failFiles.Add("无法创建目标文件夹" + dstFolderPath, -1);
 					return;
 				}
-				// 任何子文件夹或文件失败，则整个复制失败
+				// 任何子文件夹或文件失败，则整个复制失败（本文件夹再记一次失败，以免之后的成功掩盖它）
 				bool failed = false;
 				string[] childDirList = Directory.GetDirectories(srcFolderPath);
 				if (childDirList.Length > 0 && isCopySub)
@@ -168,6 +167,8 @@ namespace Allavia.Quick
 				}
 				if (!failed)
 					failFiles.Success();
+				else
+					failFiles.Add(srcFolderPath, -1);
 			}
 			catch (Exception e)
 			{

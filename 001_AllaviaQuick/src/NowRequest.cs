@@ -336,10 +336,7 @@ namespace Allavia.Quick {
         public static string ClientIP {
             get {
                 HttpRequest _r = HttpContext.Current.Request;
-                string _ip = _r.ServerVariables["HTTP_X_FORWARDED_FOR"];
-                if( string.IsNullOrEmpty(_ip) ) {
-                    _ip = _r.ServerVariables["REMOTE_ADDR"]; 
-                }
+                string _ip = _r.ServerVariables["REMOTE_ADDR"];
                 if( string.IsNullOrEmpty(_ip) ) {
                     _ip = _r.UserHostAddress;
                 }

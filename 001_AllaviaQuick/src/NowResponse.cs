@@ -21,7 +21,9 @@ namespace Allavia.Quick {
 			if (lb == null || string.IsNullOrEmpty(msg)) return;
 			lb.Text = msg;
 			lb.Visible = true;
-			// End stops the request, so nothing after the caller's call runs.
+			// End stops the request, so nothing after the caller's call runs; the label is written
+			// out first, as the page will not render it.
+			lb.RenderControl(new System.Web.UI.HtmlTextWriter(_.Output));
 			_.End();
 		}
 
@@ -34,15 +36,17 @@ namespace Allavia.Quick {
 			if (lb == null || string.IsNullOrEmpty(msg)) return;
 			lb.Text = msg;
 			lb.Visible = true;
-			if (isEnd) _.End();
+			if (isEnd) {
+				lb.RenderControl(new System.Web.UI.HtmlTextWriter(_.Output));
+				_.End();
+			}
 		}
 
 		/// <summary>
 		/// 结果清除当前页面的 QueryString
 		/// </summary>
 		public static void RedirectFresh() {
-			// RawUrl includes the current query string, so that query string is kept.
-			_.Redirect(System.Web.HttpContext.Current.Request.RawUrl);
+			_.Redirect(System.Web.HttpContext.Current.Request.Path);
 		}
 
 		/// <summary>

@@ -76,23 +76,22 @@ namespace Allavia.Quick
 		/// <returns>查询出现异常时返回null，否则返回DbDataReader，调用者应先检查返回值null后访问。</returns>
 		static public DbDataReader ReadToReader(string connString, string sqlQuery, params OleDbParameter[] parames)
 		{
-			using (OleDbConnection conn = new OleDbConnection(connString))
+			// 连接在关闭读取器时关闭
+			OleDbConnection conn = new OleDbConnection(connString);
+			using (OleDbCommand comm = new OleDbCommand())
 			{
-				using (OleDbCommand comm = new OleDbCommand())
+				_PrepareCommand(comm, conn, null, CommandType.Text, sqlQuery, parames);
+				try
 				{
-					_PrepareCommand(comm, conn, null, CommandType.Text, sqlQuery, parames);
-					try
-					{
-						OleDbDataReader ret = comm.ExecuteReader();
-						comm.Parameters.Clear();
-						return ret;
-					}
-					catch (OleDbException e)
-					{
-						conn.Close();
-						Todo.DebugOut("[OleDbDo.ReadToReader] 操作 query='" + sqlQuery + "' 出现异常：" + e.Message);
-						return null;
-					}
+					OleDbDataReader ret = comm.ExecuteReader(CommandBehavior.CloseConnection);
+					comm.Parameters.Clear();
+					return ret;
+				}
+				catch (OleDbException e)
+				{
+					conn.Close();
+					Todo.DebugOut("[OleDbDo.ReadToReader] 操作 query='" + sqlQuery + "' 出现异常：" + e.Message);
+					return null;
 				}
 			}
 		}
@@ -160,7 +159,7 @@ namespace Allavia.Quick
 						object ret = comm.ExecuteScalar();
 						comm.Parameters.Clear();
 						if (ret == null || ret == DBNull.Value) return -1;
-						return (int)ret;
+						return Convert.ToInt32(ret);
 					}
 					catch (OleDbException e)
 					{

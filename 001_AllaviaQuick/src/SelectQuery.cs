@@ -59,7 +59,7 @@ namespace Allavia.Quick
 				if (!string.IsNullOrEmpty(OrderBy)) order = string.Format("order by {0} {1}", OrderBy, SortMode);
 				if (!string.IsNullOrEmpty(Where))
 				{
-					sb.AppendFormat(" where {0} {1} ) and {0} {1};", Where, order);
+					sb.AppendFormat(" where {0} {1} ) and ({0}) {1};", Where, order);
 				}
 				else
 				{
@@ -103,7 +103,7 @@ namespace Allavia.Quick
 				if (_SelectSb != null) return _SelectSb.ToString();
 				return _Select;
 			}
-			set { _Select = value; }
+			set { _Select = value; _SelectSb = null; }
 		}
 		/// <summary>
 		/// 追加查询字段。
@@ -125,7 +125,7 @@ namespace Allavia.Quick
 				if (_FromSb != null) return _FromSb.ToString();
 				return _From;
 			}
-			set { _From = value; }
+			set { _From = value; _FromSb = null; }
 		}
 		/// <summary>
 		/// 追加查询语句。
@@ -150,7 +150,7 @@ namespace Allavia.Quick
 				if (_WhereSb != null) return _WhereSb.ToString();
 				return _Where;
 			}
-			set { _Where = value; }
+			set { _Where = value; _WhereSb = null; }
 		}
 		/// <summary>
 		/// 追加查询条件。

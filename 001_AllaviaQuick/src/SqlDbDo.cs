@@ -67,6 +67,7 @@ namespace Allavia.Quick {
 
             string sql = "";
             if( _Count <= pager.PageSize ) {
+                pager.ItemCount = _Count;
                 sql = query.GetNormalSql();
                 return SqlDbDo.ReadToTable( sql );
             }

@@ -47,7 +47,7 @@ namespace Allavia.Quick
 
         public static string GetAttr(string attrName, XmlNode xn)
         {
-            if (xn != null && xn.Attributes[attrName] != null)
+            if (xn != null && xn.Attributes != null && xn.Attributes[attrName] != null)
             {
                 return xn.Attributes[attrName].Value;
             }

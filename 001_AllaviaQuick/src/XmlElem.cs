@@ -322,7 +322,7 @@ namespace Allavia.Quick {
 					key = col.Keys[i];
 					value = col[i];
 					// Looks up an existing child whose key attribute equals the entry's key.
-					XmlNode node = _node.SelectSingleNode(nodeName + "[@" + keyAttrName + "='" + key + "']");
+					XmlNode node = _node.SelectSingleNode((nodeName == "" ? "*" : nodeName) + "[@" + keyAttrName + "=" + ElviBex.XmlDomNode.ToXPathLiteral(key) + "]");
 					if (node == null && nodeName != "") {
 						try {
 							XmlElement ele = _node.OwnerDocument.CreateElement(nodeName);
@@ -390,7 +390,7 @@ namespace Allavia.Quick {
 				XmlNode node;
 				foreach (DataRow row in dt.Rows) {
 					key = DataDo.Get(keyAttr, row);
-					node = _node.SelectSingleNode(nodeName + "[@" + keyAttr + "='" + key + "']");
+					node = _node.SelectSingleNode(nodeName + "[@" + keyAttr + "=" + ElviBex.XmlDomNode.ToXPathLiteral(key) + "]");
 					// Rows with no matching node are skipped. This method never creates elements.
 					if (node == null) {
 						continue;

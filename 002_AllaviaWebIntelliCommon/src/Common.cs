@@ -204,7 +204,7 @@ namespace Allavia.WebIntelli.Common
             {
                 System.Diagnostics.Process hp = System.Diagnostics.Process.Start(UnrarToolFile, "x -w -o+ -- " + QuoteArgument(srcRarFile) + " " + QuoteArgument(dstFolder));
                 hp.WaitForExit();
-                return true;
+                return hp.ExitCode == 0;
             }
             catch (Exception ex) { Todo.DebugOut("Uncompress RarFile '" + srcRarFile + "' Error: " + ex.Message); return false; }
         }
@@ -217,7 +217,7 @@ namespace Allavia.WebIntelli.Common
             {
                 System.Diagnostics.Process hp = System.Diagnostics.Process.Start(UnrarToolFile, "a -r -ep1 -- " + QuoteArgument(dstRarFile) + " " + QuoteArgument(srcFolder));
                 hp.WaitForExit();
-                return true;
+                return hp.ExitCode == 0;
             }
             catch (Exception ex) { Todo.DebugOut("Compress Folder '" + srcFolder + "' Error: " + ex.Message); return false; }
         }

@@ -1,6 +1,7 @@
 using System;
 
 using System.Data;
+using System.Web;
 using System.Xml;
 
 using Allavia.Quick;
@@ -117,14 +118,13 @@ namespace Allavia.WebIntelli.Core
                 string nPath = namePath + name;
                 string tPath = titlePath + title;
 
-                // Name and title are written into the markup as they are, so a quote in either
-                // changes the span.
-                string lable = "<span id='" + nPath + "' value = '" + name + "' title='" + tPath + "' " ;
+                // Name and title are HTML-encoded into the markup, so a quote in either stays text.
+                string lable = "<span id='" + HttpUtility.HtmlEncode(nPath) + "' value = '" + HttpUtility.HtmlEncode(name) + "' title='" + HttpUtility.HtmlEncode(tPath) + "' " ;
 
                 string pic;
                 if (snode.Name == "columnSet")
                 {
-                    lable = lable + "style='cursor: pointer;' " + this.ColSetEvents + " >" + title + "</span>";
+                    lable = lable + "style='cursor: pointer;' " + this.ColSetEvents + " >" + HttpUtility.HtmlEncode(title) + "</span>";
                     pic = "Folder.gif";
                     oTree.AddNode(pid, id, lable, true, pic,null);
                     // The new node's id becomes the parent id of the children, which links the
@@ -133,7 +133,7 @@ namespace Allavia.WebIntelli.Core
                 }
                 else
                 {
-                    lable = lable+ "style='cursor: pointer;' "+this.ColEvents+" >" + title + "</span>";
+                    lable = lable+ "style='cursor: pointer;' "+this.ColEvents+" >" + HttpUtility.HtmlEncode(title) + "</span>";
                     pic = "notebook.gif";
                     oTree.AddNode(pid, id, lable, true, pic,null);
                 }

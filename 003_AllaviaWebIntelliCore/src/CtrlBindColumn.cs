@@ -366,8 +366,9 @@ namespace Allavia.WebIntelli.Core
 				throw new InnerAppExp("PartBindColumn.BindColumn","columnName不合法",-1081);
 			//绑定数据集
 
-			//(1)根据列表加载数据集
-			LoadVirtualCSDF( columnName );
+			//(1)根据列表加载数据集，加载不了则不绑定
+			if( ! LoadVirtualCSDF( columnName ) )
+				throw new InnerAppExp("PartBindColumn.BindColumn","数据集加载失败",-1081);
 
 			try
 			{

@@ -252,10 +252,11 @@ namespace Allavia.WebIntelli.Core
                 return;
 
             // The "_Upload" template and the page scan happen only when unpacking reports success.
+            // The manager is ready already, so the unpacked pages are scanned directly.
             if (Common.Common.UncompressFile( uploadPath , _ownerSite.RootPath ))
             {
                 _ownerSite.Template = "_Upload";
-                LoadList();
+                _GetPageList(_ownerSite.RootPath);
             } // if
         } // Upload
 
@@ -325,6 +326,8 @@ namespace Allavia.WebIntelli.Core
                     // 加保存本页面对象添加到本模型
                     _AppendPage(aPage);
                 }
+                else
+                    aPage = _pages[fullPath];
                 // 返回调用方法
                 return aPage;
             }
@@ -449,6 +452,8 @@ namespace Allavia.WebIntelli.Core
 
                 string oldPath = GetFullPath(oldVirPath);
                 string newPath = GetFullPath(newVirPath);
+                if (oldPath == "" || newPath == "")
+                    return false;
 
                 DirectoryInfo fsi = new DirectoryInfo( oldPath );
                 if (!fsi.Exists)
@@ -493,6 +498,8 @@ namespace Allavia.WebIntelli.Core
 
                 string oldPath = GetFullPath(oldVirPath);
                 string newPath = GetFullPath(newVirPath);
+                if (oldPath == "" || newPath == "")
+                    return false;
 
                 return FolderDo.Move(oldPath, newPath);
             }
@@ -679,6 +686,8 @@ namespace Allavia.WebIntelli.Core
 
                 string srcFullPath = GetFullPath(srcVirPath);
                 string dstFullDir = GetFullPath(dstVirFolder);
+                if (srcFullPath == "" || dstFullDir == "")
+                    return false;
                 // UniqueName may change srcFile to avoid a clash in the destination folder.
                 string dstFullPath = FileDo.UniqueName( dstFullDir , ref srcFile, srcExte);
 
@@ -716,6 +725,8 @@ namespace Allavia.WebIntelli.Core
 
                 string srcFullPath = GetFullPath(srcVirPath);
                 string dstFullDir = GetFullPath(dstVirFolder);
+                if (srcFullPath == "" || dstFullDir == "")
+                    return false;
 
                 WebPage srcPage = this[srcVirPath];
                 bool isSuccess;

@@ -107,10 +107,10 @@ namespace Allavia.WebIntelli.Core
             FileType ftype = null;
             if (this._types.ContainsKey("_root"))
               ftype = this._types["_root"];
-            sHtml = "<span id='~\\' value = '~\\' title='" + this._siteTitle + "' style='cursor:pointer;' ";
+            sHtml = "<span id='~\\' value = '~\\' title='" + HttpUtility.HtmlEncode(this._siteTitle) + "' style='cursor:pointer;' ";
             if(ftype != null && ftype.ClientEvent != "")
               sHtml += ftype.ClientEvent;
-            sHtml = sHtml + " >" + this._siteTitle + "</span>";
+            sHtml = sHtml + " >" + HttpUtility.HtmlEncode(this._siteTitle) + "</span>";
             sIcon = "file_unkonw.gif";
             if(ftype != null && ftype.IconFile != "")
               sIcon = ftype.IconFile;
@@ -198,12 +198,12 @@ namespace Allavia.WebIntelli.Core
             ftype = this._types[extName];
             if( ftype.IsHidden)
               return ;
-            sHtml = "<span id='" + virtualPath + "' value='" + fileName +"' title='\"" + fileName + "\"文件' style='cursor: pointer;' ";
+            sHtml = "<span id='" + HttpUtility.HtmlEncode(virtualPath) + "' value='" + HttpUtility.HtmlEncode(fileName) +"' title='\"" + HttpUtility.HtmlEncode(fileName) + "\"文件' style='cursor: pointer;' ";
             Todo.DebugOut("FileTreeView.AddFile    sHtml=" + sHtml);
             string newNodeID = "fileNode" + this.nodeNum++;
             if (ftype.ClientEvent != "")
               sHtml += ftype.ClientEvent;
-            sHtml = sHtml + " >" + fileName+ "</span>";
+            sHtml = sHtml + " >" + HttpUtility.HtmlEncode(fileName)+ "</span>";
             
             sIcon = "file_unkonw.gif";
             if(ftype.IconFile != "")
@@ -234,10 +234,10 @@ namespace Allavia.WebIntelli.Core
             FileType ftype = null;
             if (this._types.ContainsKey("_folder"))
               ftype = this._types["_folder"];
-            sHtml = "<span id='" + virtualPath + "' value = '" + fdName +"'  title='\"" + fdName + "\"文件夹' style='cursor: pointer;' ";
+            sHtml = "<span id='" + HttpUtility.HtmlEncode(virtualPath) + "' value = '" + HttpUtility.HtmlEncode(fdName) +"'  title='\"" + HttpUtility.HtmlEncode(fdName) + "\"文件夹' style='cursor: pointer;' ";
             if(ftype != null && ftype.ClientEvent != "")
               sHtml += ftype.ClientEvent;
-            sHtml = sHtml + " >" + fdName + "</span>";
+            sHtml = sHtml + " >" + HttpUtility.HtmlEncode(fdName) + "</span>";
            
             string newNodeID = "fileNode" + this.nodeNum++;
             sIcon = "file_unkonw.gif";

@@ -49,9 +49,8 @@ public class GifDll
         int saturation = 0;
         RGB_HLS.ColorRGBToHLS( color, ref hue, ref luminance, ref saturation );
         DebugOut( String.Format( "得到的 H S L -- {0:d} {1:d} {2:d} ",  hue, saturation , luminance ) );
-        // Saturation is scaled linearly; percent above 100 can push it past 240, which the HLS
-        // conversion does not clamp.
-        saturation = (int)(saturation * (percent * 1.0) / 100 );
+        // Saturation is scaled linearly and kept within 240, the top of the HLS scale.
+        saturation = Math.Min( 240, (int)(saturation * (percent * 1.0) / 100 ) );
         DebugOut( String.Format( "乘以百分比后的 H S L -- {0:d} {1:d} {2:d} ",  hue, saturation, luminance ) );
         Color retColor = RGB_HLS.ColorHLSToRGB(hue, luminance, saturation);
         return retColor.ToArgb();
@@ -72,6 +71,8 @@ public class GifDll
         catch ( Exception ex )
         {
             DebugOut( "打开输入文件有错误" );
+            if ( fromFile != null )
+                fromFile.Dispose();
             return -1;
         }
         try
@@ -210,9 +211,6 @@ public class GifDll
             }
         }
 
-        // This scaling also runs after the adjustment above and after the 0 and 240 clamps, so a
-        // value of 240 at percent 0 becomes 0.
-        luminance = (int)(luminance * (percent * 1.0) / 100);
         DebugOut( String.Format( "乘以百分比后的 H S L -- {0:d} {1:d} {2:d} ",  hue, saturation, luminance ) );
         Color retColor = RGB_HLS.ColorHLSToRGB(hue, luminance, saturation);
         return retColor.ToArgb();

@@ -291,19 +291,18 @@ namespace Allavia.WebIntelli.Core
 				if (m.Success)
 				{
 					string s1 = m.Groups[1].Value;
-					// The old attribute value is itself used as a pattern, so a value that is not
-					// a valid pattern throws, and the catch keeps the tag unchanged.
-					System.Text.RegularExpressions.Regex regAttrValue = new System.Text.RegularExpressions.Regex(s1, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-					string a1 = regAttrValue.Replace(m.Value, sValue);
+					// Only the old attribute value is replaced, at its own place in the match, so the
+					// attribute name stays as it is.
+					int valueAt = m.Groups[1].Index - m.Index;
+					string a1 = m.Value.Substring(0, valueAt) + sValue + m.Value.Substring(valueAt + s1.Length);
 					newValue = regAttr.Replace(newValue, a1);
 				}
 				else
 				{
 					// A missing attribute is inserted before the closing characters: two from the
-					// end when the tag contains a slash, for />, otherwise one from the end,
-					// before >.
+					// end when the tag ends with />, otherwise one from the end, before >.
 					string add = " " + sAttr + "=\"" + sValue + "\"";
-					System.Text.RegularExpressions.Regex regLastChar = new System.Text.RegularExpressions.Regex(@".*?/", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+					System.Text.RegularExpressions.Regex regLastChar = new System.Text.RegularExpressions.Regex(@"/>$", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 					System.Text.RegularExpressions.Match m2 = regLastChar.Match(newValue);
 					if (m2.Success)
 						newValue = newValue.Insert(newValue.IndexOf(newValue) + newValue.Length - 2, add);
@@ -347,7 +346,7 @@ namespace Allavia.WebIntelli.Core
 							if (start > 0)
 								strArray[ind++] = fileString.Substring(0, start);
 							else
-								strArray[ind++] = " ";
+								strArray[ind++] = "";
 							first = false;
 							currentEnd = end;
 						}

@@ -198,11 +198,15 @@ namespace Allavia.WebIntelli.Core
 			try
 			{
 				XmlNode pXmlNode = (XmlNode)_pdfDom.GetElem( "//panel[@id='" + panelId + "']" );
+				if( pXmlNode == null )
+					return false;
 				// 如果是要删到最后的位置
 				if( index <= pXmlNode.ChildNodes.Count )
 				{
 					XmlNodeList pList = pXmlNode.ChildNodes;
 					XmlNode sCtrl = (XmlNode)_pdfDom.GetElem( "//ctrl[@id='" + ctrlId + "']" );
+					if( sCtrl == null )
+						return false;
 					pXmlNode.InsertBefore( sCtrl, pList[ index ] );
 
 					SaveDom();
@@ -460,7 +464,10 @@ namespace Allavia.WebIntelli.Core
 						parXdn[ "name" ] = parameName;
 					}
 
-					return parXdn.SetAttr( "value", value );
+					bool result = parXdn.SetAttr( "value", value );
+					if( result )
+						_pdfDom.Save();
+					return result;
 				}
 			}
 		}

@@ -93,7 +93,7 @@ namespace Allavia.WebIntelli.Core
             siteName = siteName.ToLower();
             // The source must already be registered. The clone carries the new name and domain.
             WebSite site = sites[siteName].Clone(nweName, newTitle, siteDomaim);
-            sites.Add(site.Name, site);
+            sites.Add(site.Name.ToLower(), site);
             Todo.DebugOut("CloneSite end");
             return site;
         }

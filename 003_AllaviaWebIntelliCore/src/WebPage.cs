@@ -255,8 +255,14 @@ namespace Allavia.WebIntelli.Core
                         bMod = false;                    
                 }
                 // The file is saved only when every control file was copied. If any copy fails,
-                // the define file on disk keeps the source page's ids.
+                // the copied page is removed again, so no page shares the source page's ids.
                 if (bMod) pdfDom.Save();
+                else
+                {
+                    FileDo.Delete(_aspxFullPath);
+                    FileDo.Delete(_pdfFullPath);
+                    return false;
+                }
 
                 // PdfAccess is recreated on the new define file so that later edits go to the
                 // copy, not the source page.
@@ -596,13 +602,17 @@ namespace Allavia.WebIntelli.Core
             {
                 Todo.DebugOut("WebPage.AppendCtrl Start partName: " + partName + "   panelId: " + panelId + "   index: " + index);
                 // The control is first registered in the definition file. Its files are copied
-                // only when that gives a new id, and a failed copy returns "".
+                // only when that gives a new id, and a failed copy removes it again and returns "".
                 string newId = _pdfAccess.AppendCtrl(partName, panelId, index);
                 if (newId == "") return "";
                 string subPath = InSitePartsPath + partName;
                 FolderDo.SureExists(InSitePartsPath);
                 FolderDo.SureExists(subPath);
-                if (!_CopyCtrlFiles(partName, newId)) return "";
+                if (!_CopyCtrlFiles(partName, newId))
+                {
+                    _pdfAccess.RemoveCtrl(panelId, newId, InSitePartsPath);
+                    return "";
+                }
                 return newId;
             }
             catch (InnerAppExp ex)

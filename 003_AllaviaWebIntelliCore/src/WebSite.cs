@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Collections.Specialized;
+using System.Web;
 using Allavia.Quick;
 using Allavia.WebIntelli.Common;
 using Allavia.WebIntelli.Data;
@@ -748,9 +749,10 @@ namespace Allavia.WebIntelli.Core
                 FolderDo.SureExists(_DownloadPath);
                 FolderDo.SureExists(_DownloadPath+"PublishFiles");
                 Common.Common.CompressFolder(tmpRootPath, publishFile);
-                // The previous package is removed only after the new archive has been written.
+                // The previous package is removed only after the new archive has been written;
+                // the new one is kept in the site record.
                 FileDo.SureInexists(this.publishFile);
-                this.publishFile = publishFile;
+                this.PublishFile = publishFile;
             }
             catch (InnerAppExp e)
             {
@@ -912,7 +914,7 @@ namespace Allavia.WebIntelli.Core
             if(columns != null)
                 columnCount = columns.Count.ToString();
             // The state is sent as its integer value.
-            json = "{name:'" + _name + "',title:'" + _title
+            json = "{name:'" + _name + "',title:'" + HttpUtility.JavaScriptStringEncode(_title)
                 + "',state:'" + (int)_state + "',fullUrl:'" + FullUrl
                 + "',pageCount:'" + pageCount + "',columnCount:'" + columnCount + "'}";
             return json;
@@ -937,7 +939,7 @@ namespace Allavia.WebIntelli.Core
                 dbName = columns.DbName;
             }
             // dbName comes from the column manager, so it is empty for a backed-up site.
-            json = "{name:'" + _name + "',title:'" + _title
+            json = "{name:'" + _name + "',title:'" + HttpUtility.JavaScriptStringEncode(_title)
                 + "',state:'" + (int)_state + "',fullUrl:'" + FullUrl
                 + "',pageCount:'" + pageCount + "',columnCount:'" + columnCount + "',dbName:'" + dbName
                 + "',dbFileSize:'',allFileSize:'',template:'" + template 

@@ -5,6 +5,7 @@ using System.Xml;
 using Allavia.WebIntelli.Common;
 using System.Web;
 using System.Collections.Specialized;
+using System.Runtime.CompilerServices;
 
 namespace Allavia.WebIntelli.Core
 {
@@ -16,7 +17,7 @@ namespace Allavia.WebIntelli.Core
         #region 构造
         /// <summary>
         /// The file is loaded once per process by the static constructor, and every method reads
-        /// and edits that same document.
+        /// and edits that same document, one request at a time (Synchronized).
         /// </summary>
         static string WsdfName = "";
         static XmlDoc WsdfDom = new XmlDoc();
@@ -49,6 +50,7 @@ namespace Allavia.WebIntelli.Core
         /// 列出站点列表。
         /// </summary>
         /// <returns></returns>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         internal static string[] ListSites()
         {
             XmlNodeList nodes = WsdfDom.GetNodes("//site");
@@ -71,12 +73,13 @@ namespace Allavia.WebIntelli.Core
 
         /// <summary>
         /// Site names go straight into the XPath query, so a name holding a quote changes the
-        /// query. A missing site makes node null, and the attribute check then throws.
+        /// query. A missing site gives null.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         internal static StringDictionary GetSiteAttrs(string siteName)
         {
             XmlNode node = WsdfDom.GetElem("//site[@name='" + siteName + "']");
-            if (node.Attributes == null || node.Attributes.Count < 1)
+            if (node == null || node.Attributes == null || node.Attributes.Count < 1)
                 return null;
 
             StringDictionary attrs = new StringDictionary();
@@ -88,9 +91,12 @@ namespace Allavia.WebIntelli.Core
             return attrs;
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         internal static string GetSiteAttr(string siteName, string attrName)
         {
             XmlElem elem = WsdfDom.GetElem("//site[@name='" + siteName + "']");
+            if (elem == null)
+                return "";
             return elem[attrName];
         }
         /// <summary>
@@ -99,6 +105,7 @@ namespace Allavia.WebIntelli.Core
         /// <param name="siteName"></param>
         /// <param name="attrName"></param>
         /// <param name="attrValue"></param>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void SetSiteAttr(string siteName, string attrName, string attrValue)
         {
             XmlElem elem = WsdfDom.GetElem("//site[@name='" + siteName + "']");
@@ -112,6 +119,7 @@ namespace Allavia.WebIntelli.Core
         /// Every attribute is set before one save, so either the file gets all the values or it is
         /// not written at all.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         internal static void SetSiteAttrs(string siteName, StringDictionary attrs)
         {
             XmlElem elem = WsdfDom.GetElem("//site[@name='" + siteName + "']");
@@ -132,6 +140,7 @@ namespace Allavia.WebIntelli.Core
         /// </summary>
         /// <returns> True 设置成功
         /// False 设置失败</returns>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         internal static bool CreateSiteNode(string siteName)
         {
             try
@@ -160,6 +169,7 @@ namespace Allavia.WebIntelli.Core
         /// 删除站点结点
         /// </summary>
         /// <param name="siteName">站点名</param>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         internal static void DeleteSiteNode(string siteName)
         {
             // A missing site gives null here, and RemoveSelf then throws.

@@ -25,7 +25,7 @@ namespace Allavia.WebIntelli.Site
 
 				if( ctrlId == "" || pagePath == "" || partName == "" )
 				{
-					Response.Write( "error; 参数错误：CtrlId=" + ctrlId + " , PartName=" + partName + ", PagePath=" + pagePath );
+					Response.Write( "error; 参数错误：CtrlId=" + HttpUtility.HtmlEncode( ctrlId ) + " , PartName=" + HttpUtility.HtmlEncode( partName ) + ", PagePath=" + HttpUtility.HtmlEncode( pagePath ) );
 					Response.End();
 					return;
 				}

@@ -87,8 +87,8 @@ namespace Allavia.WebIntelli.Site
 
             //通常是由"Site:PagePart"作为 partName 参数调用
             //调用者通常知道其内容是位于什么 数据列(column)
-            //列的名字
-            _colName = _virColXdn["bind"];
+            //列的名字（没有对应的虚拟列时为空，Read 随后返回 null）
+            _colName = _virColXdn == null ? "" : _virColXdn["bind"];
             _colXdn = _csdfDom.GetElem("//column[@name='" + _colName + "']");
             
             DbConString = Common.Common.SiteConnectionString;
@@ -117,8 +117,9 @@ namespace Allavia.WebIntelli.Site
             string sqlFields = "";
             string tmpFields = "";
 
-            // 特殊查询内容
-            string[] Squery = query.Split('.');
+            // 特殊查询内容：选择器与字段列表之间以 "]." 分开，选择器中的 "." 不算
+            int _sep = query.IndexOf("].");
+            string[] Squery = _sep < 0 ? new string[] { query } : new string[] { query.Substring(0, _sep + 1), query.Substring(_sep + 2) };
             // 虚拟列名-文件类型的-表示"ResPath"资源路径的虚拟列名，需要转换为VirPath虚拟路径
             List<string> ResPathVirNameList = new List<string>();
 

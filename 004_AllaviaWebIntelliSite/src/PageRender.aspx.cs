@@ -269,6 +269,7 @@ namespace Allavia.WebIntelli.Site
 					panelStyle = "";
 					string panelid = XmlDo.GetAttr( "id" , oneNode );
 
+					panelCtrl = null;
 					try
 					{
 						panelCtrl = (HtmlControl)(this.Page.FindControl( panelid ));

@@ -387,8 +387,8 @@ namespace Allavia.WebIntelli.Site
                     _cssStyleCodes = _cssStyleCodes.Replace(srcDoc, newUrl);
                 }
 
-                // 添加 part 样式语句
-                sbCss.AppendLine("#"+_PartShowId+" " + _cssPartName + "{" + _cssStyleCodes + "}");
+                // 添加 part 样式语句，逗号分开的每个选择器都加上部件 id
+                sbCss.AppendLine("#"+_PartShowId+" " + Regex.Replace(_cssPartName, @"\s*,\s*", ",#" + _PartShowId + " ") + "{" + _cssStyleCodes + "}");
             }
 
             sbCss.AppendLine("</style>");

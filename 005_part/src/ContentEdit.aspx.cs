@@ -48,7 +48,9 @@ public partial class ColumnManage_ContentEdit : System.Web.UI.Page
         }
 
         DataTable contTable = null;
-        if (!IsPostBack || Session["ColumnManage_ContentEdit_ContTable"]==null || Session["ColumnManage_ContentEdit_ContTable"]==null)
+        // 每个站点、栏目与记录各用一份会话数据，同时打开的编辑页互不影响
+        string stateKey = "_" + siteName + "_" + colName + "_" + recId;
+        if (!IsPostBack || Session["ColumnManage_ContentEdit_ContTable" + stateKey]==null || Session["ColumnManage_ContentEdit_ContentEdit" + stateKey]==null)
         {
             //读取和添加都是获得站点对象
             WebSite site = SiteManage.Sites[siteName];
@@ -93,13 +95,13 @@ public partial class ColumnManage_ContentEdit : System.Web.UI.Page
                 lbInfo.Text = "内部错误，没有读取到数据";
                 return;
             }
-            Session["ColumnManage_ContentEdit_ContentEdit"] = _contEdit;
-            Session["ColumnManage_ContentEdit_ContTable"] = contTable;
+            Session["ColumnManage_ContentEdit_ContentEdit" + stateKey] = _contEdit;
+            Session["ColumnManage_ContentEdit_ContTable" + stateKey] = contTable;
         }
         else
         {
-            _contEdit = Session["ColumnManage_ContentEdit_ContentEdit"] as ContentEdit;
-            contTable = Session["ColumnManage_ContentEdit_ContTable"] as DataTable;
+            _contEdit = Session["ColumnManage_ContentEdit_ContentEdit" + stateKey] as ContentEdit;
+            contTable = Session["ColumnManage_ContentEdit_ContTable" + stateKey] as DataTable;
         }
         _fda = new FormDataAccess(contTable, pnForm);
         _fda.FormTableCssClass = "FormTable";

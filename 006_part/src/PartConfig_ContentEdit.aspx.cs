@@ -68,7 +68,9 @@ public partial class PartConfig_ContentEdit : System.Web.UI.Page
         DataTable dt = null;
         // The ContentEdit and its table are built again only on first load or when Session has
         // lost them; otherwise the Session copies are used so the form matches the earlier render.
-        if (!IsPostBack || Session["PartConfig_ContentEdit_ContTable"]==null || Session["PartConfig_ContentEdit_ContTable"]==null)
+        // Each site, column and record has its own copies, so edit pages open at once stay apart.
+        string stateKey = "_" + siteName + "_" + colName + "_" + recId;
+        if (!IsPostBack || Session["PartConfig_ContentEdit_ContTable" + stateKey]==null || Session["PartConfig_ContentEdit_ContentEdit" + stateKey]==null)
         {
             WebSite ws = SiteManage.Sites[siteName];
             if (ws == null || ws.Columns == null)
@@ -99,13 +101,13 @@ public partial class PartConfig_ContentEdit : System.Web.UI.Page
             }
 
             //保存显示界面设置
-            Session["PartConfig_ContentEdit_ContentEdit"] = _contEdit;
-            Session["PartConfig_ContentEdit_ContTable"] = dt;
+            Session["PartConfig_ContentEdit_ContentEdit" + stateKey] = _contEdit;
+            Session["PartConfig_ContentEdit_ContTable" + stateKey] = dt;
         }
         else
         {
-            _contEdit = Session["PartConfig_ContentEdit_ContentEdit"] as ContentEdit;
-            dt = Session["PartConfig_ContentEdit_ContTable"] as DataTable;
+            _contEdit = Session["PartConfig_ContentEdit_ContentEdit" + stateKey] as ContentEdit;
+            dt = Session["PartConfig_ContentEdit_ContTable" + stateKey] as DataTable;
         }
 
         // The form is rendered on every request so its posted values can be read back in

@@ -49,8 +49,8 @@ public partial class PartMgmt_BindContent : System.Web.UI.Page
             siteName = NowRequest.Get("sitename");
 
             ws = SiteManage.Sites[siteName];
-            // When the site is not found, nothing is stored in Session, so later handlers get a
-            // null object.
+            // When the site is not found, nothing is stored in Session, and later handlers stop
+            // with a message.
             if (ws == null)
                 return;
 
@@ -316,9 +316,14 @@ public partial class PartMgmt_BindContent : System.Web.UI.Page
     {
         try
         {
-            // A null Session entry casts without error and returns true, so callers can still get
-            // a null BindCol.
+            // A missing Session entry (session expired, or the site was not found on first load)
+            // is reported like a bad one.
             BindCol = (CtrlBindColumn)Session["PartBindColumn"];
+            if (BindCol == null)
+            {
+                lbResult.Text = errmsg + "操作对象不存在";
+                return false;
+            }
             return true;
         }
         catch (Exception ex)

@@ -37,9 +37,11 @@ public partial class FileManage_Upload : System.Web.UI.Page
         if (fileName == "")
 		{
 			lbResult.Text = "不允许为空!!!";
+			FolderDo.SureInexists(path);
 			return;
 		}
-        int chrFiles = fileName.LastIndexOf("\\") + 1;
+        // 只取文件名：去掉客户端给出的目录部分（\ 或 / 分隔）
+        int chrFiles = Math.Max(fileName.LastIndexOf("\\"), fileName.LastIndexOf("/")) + 1;
         fileName = fileName.Substring(chrFiles);
 		string postedFile = path + "\\" + fileName.Trim();
 		Todo.DebugOut("upload uploadPath: " + postedFile);
@@ -67,6 +69,7 @@ public partial class FileManage_Upload : System.Web.UI.Page
 		{
 			Todo.DebugOut("上传文件出现未知异常：" + ex.Message);
 			lbResult.Text = "上传文件出错!";
+			FolderDo.SureInexists(path);
 		}
 	}
 }

@@ -10,8 +10,18 @@ public partial class Admin_Install_Install : System.Web.UI.Page
 {
     protected void Page_Load(object sender, EventArgs e)
     {
-        string path = Request.MapPath("../");
-        tbSitePath.Text = path;
+        // 安装之后（已写入站点连接），只有登录的管理员可以再次安装
+        if (SiteCore.SitePath.GetSiteConnStr() != "" && NowRequest.Get("adminName", Session) != "admin")
+        {
+            Response.Redirect("../Login.aspx");
+            return;
+        }
+        // 回发时保留用户填写的站点路径
+        if (!IsPostBack)
+        {
+            string path = Request.MapPath("../");
+            tbSitePath.Text = path;
+        }
     }
     protected void btnTestConn_Click(object sender, EventArgs e)
     {

@@ -981,11 +981,9 @@ namespace ElviBex
 					}
 				}
 
-				// The result of the Win32 call is not checked, so this method still returns true
-				// when removal fails.
-				RemoveDirectory(srcFolder);            //删除文件夹自己
-
-				return true;
+				// A folder that could not be emptied cannot be removed either, so the result of the
+				// Win32 call answers for the whole tree.
+				return RemoveDirectory(srcFolder);            //删除文件夹自己
 			}
 			catch (Exception ex)
 			{
@@ -1046,6 +1044,8 @@ namespace ElviBex
 					return;
 				}
 
+				// 任何子文件夹或文件失败，则整个复制失败
+				bool failed = false;
 				// 复制子文件夹
 				String[] srcSubFolders = Directory.GetDirectories(srcFolderPath);
 				if (srcSubFolders.Length > 0)
@@ -1060,6 +1060,7 @@ namespace ElviBex
 							// copied into "d" becomes "d\sub".
 							wFolder = dstFolderPath + srcSubFolder.Substring(srcSubFolder.LastIndexOf("\\"));
 							Copy(srcSubFolder, wFolder, failFiles, isCopySub);
+							failed |= !failFiles.IsOK;
 						}
 					}
 				}
@@ -1085,12 +1086,17 @@ namespace ElviBex
 							// goes on with the remaining files. This includes a target that
 							// already exists, because the copy above is called without overwrite.
 							failFiles.Add(srcFileFullName, -1);
+							failed = true;
 						}
 					}
 				}
 
-				// Success appends a code 0 entry, which sets IsOK from this entry onwards.
-				failFiles.Success();
+				// Success appends a code 0 entry, which sets IsOK from this entry onwards; a failure
+				// above is entered again for this folder, so a later success does not hide it.
+				if (!failed)
+					failFiles.Success();
+				else
+					failFiles.Add(srcFolderPath, -1);
 			}
 			catch (Exception ex)
 			{

@@ -368,9 +368,9 @@ namespace ElviBex
                     value = col[itor];
                     xn = null;
                     // The key goes through ToXPathLiteral so that quotes inside a key keep the
-                    // predicate well formed. The node name and the attribute name are put into the
-                    // query as they are, so they must be valid XPath names.
-                    xn = _node.SelectSingleNode(nodeName + "[@" + keyAttrName + "=" + ToXPathLiteral(key) + "]");
+                    // predicate well formed. The node name (any element when empty) and the
+                    // attribute name are put into the query as they are, so they must be valid XPath names.
+                    xn = _node.SelectSingleNode((nodeName == "" ? "*" : nodeName) + "[@" + keyAttrName + "=" + ToXPathLiteral(key) + "]");
                     // A node is created only when a node name is given, because an element cannot
                     // be created without a name.
                     if (xn == null && nodeName != "")
@@ -499,7 +499,7 @@ namespace ElviBex
         /// <summary>
         /// 将字符串转换为XPath字符串字面量
         /// </summary>
-        private static string ToXPathLiteral(string s)
+        public static string ToXPathLiteral(string s)
         {
             if (s == null)
                 return "''";

@@ -268,10 +268,9 @@ namespace ElviBex
 				{
 					value=hr.Form[name];
 				}
-				// Convert.ToInt32(null) returns 0 rather than throwing, so a key missing from both
-				// query and form gives 0 here, not defaultValue. Only non-numeric or overflowing
-				// text falls back to the default.
-				return Convert.ToInt32(value);
+				// A key missing from both query and form, like non-numeric or overflowing text,
+				// gives defaultValue.
+				return value==null ? defaultValue : Convert.ToInt32(value);
 			}
 			catch(Exception ex)
 			{
@@ -545,10 +544,9 @@ namespace ElviBex
 		{
 			try
 			{
-				// A missing key leaves value null, and Convert.ToInt32(null) is 0, so defaultValue
-				// is used only for unparsable text.
+				// A missing key, like unparsable text, gives defaultValue.
 				string value=col[name];
-				return Convert.ToInt32(value);
+				return value==null ? defaultValue : Convert.ToInt32(value);
 			}
 			catch(Exception ex)
 			{
@@ -587,7 +585,7 @@ namespace ElviBex
 		{
 			try
 			{
-				return Convert.ToInt32(value);
+				return value==null ? defaultValue : Convert.ToInt32(value);
 			}
 			catch(Exception ex)
 			{
@@ -773,10 +771,10 @@ namespace ElviBex
 				try
 				{
 					// Builds the value from the file time, then the millisecond, then a number
-					// from 0 to 999. The shared Random is not synchronized, so concurrent requests
-					// can still produce equal values.
+					// from 0 to 999. The shared Random is used by one request at a time.
 					DateTime now=DateTime.Now;
-					int randno=rand.Next(1000);
+					int randno;
+					lock(rand) randno=rand.Next(1000);
 					return now.ToFileTimeUtc().ToString()+now.Millisecond.ToString()+randno.ToString();
 				}
 				catch(Exception ex)
@@ -794,9 +792,12 @@ namespace ElviBex
         /// <param name="value"></param>
 		public static string ConvertMsgForAlert(string value)
 		{
-			// Escapes line breaks and replaces the ASCII double quote with a full-width quote, so
-			// the text can go inside a double-quoted JavaScript string.
+			// Escapes backslashes, line breaks and "</" and replaces the ASCII double quote with a
+			// full-width quote, so the text can go inside a double-quoted JavaScript string in a script block.
+			value=value.Replace("\\","\\\\");
+			value=value.Replace("\r","\\r");
 			value=value.Replace("\n","\\n");
+			value=value.Replace("</","<\\/");
 			value=value.Replace("\"","＂");
 			return value;
 		}

@@ -101,6 +101,7 @@ namespace CommonCore
                 return ddt;
             }
 
+            _isRecordNew = false;
             _recordId = recordId;
             string dbquery = "select * from " + _dbTable + " where sys_id= " + recordId;
 
@@ -401,7 +402,7 @@ namespace CommonCore
 		// 根据名称，隐藏或者显示指定Id的行
 		public bool ShowOrHide( ArrayList array, bool isHide )
 		{
-			if( array.Count < 1 )
+			if( array.Count < 1 || !_isReady )
 			{
 				return false;
 			}
@@ -453,7 +454,7 @@ namespace CommonCore
 		// 根据名称，删除指定Id的行
 		public bool Delete( ArrayList array )
 		{
-			if( array.Count < 1 )
+			if( array.Count < 1 || !_isReady )
 			{
 				return false;
 			}

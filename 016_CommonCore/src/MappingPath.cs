@@ -96,7 +96,7 @@ namespace CommonCore
 		// 真实路径 ==> 虚拟路径，站点前提
 		// 参数 pageVirPath 当前页面的虚拟路径 ~\aaa\bbb\index.aspx
 
-		static Regex pageRelRg1 = new Regex( @"^(?:./)?(../)*((?:[^\/]+/)*.*)$", RegexOptions.Compiled );
+		static Regex pageRelRg1 = new Regex( @"^(?:\./)?(\.\./)*((?:[^\/]+/)*.*)$", RegexOptions.Compiled );
 		static Regex siteVirRg1 = new Regex( @"^(?:~/)(([^\/]+/)*)", RegexOptions.Compiled );
 		static Regex slashRg = new Regex( @"[\/\\]+", RegexOptions.Compiled );
 
@@ -124,26 +124,9 @@ namespace CommonCore
 			{
 				return srcPath;
 			}
-			// The pattern always has two groups plus group 0, so relCount starts at 1 and becomes
-			// 0 when there is no "../".
-			int relCount = pageRelM.Groups.Count - 2;
-			string srcSuff ;
-			if (relCount == 1) // 没有三级以上 斜杆
-			{
-				if ( pageRelM.Groups[1] == null || pageRelM.Groups[1].Value == "" )
-				{
-					relCount = 0;
-					srcSuff = pageRelM.Groups[2].Value.Trim();
-				}
-				else
-				{
-					srcSuff = pageRelM.Groups[relCount+1].Value.Trim();
-				}
-			}
-			else
-			{
-				srcSuff = pageRelM.Groups[relCount+1].Value.Trim();
-			}
+			// relCount is the number of "../" (each one a capture of group 1), srcSuff what follows.
+			int relCount = pageRelM.Groups[1].Captures.Count;
+			string srcSuff = pageRelM.Groups[2].Value.Trim();
 
 			// 实际相对路径， 去除问题前字符
 			FileDo.RegularPath( ref pageVirPath, false );

@@ -66,8 +66,8 @@ namespace SiteCore
 
                 node = "node" + nodeNum++;
 
-                exp_id = curNode.Attributes["name"].Value;
-                valueStr = curNode.Attributes["title"].Value;
+                exp_id = HttpUtility.HtmlEncode(curNode.Attributes["name"].Value);
+                valueStr = HttpUtility.HtmlEncode(curNode.Attributes["title"].Value);
 
                 showStr = "<span id='" + node + "' value = '" + exp_id + "' title='" + valueStr + "' ";
                 if (curNode.Name == "columnSet")

@@ -91,7 +91,7 @@ namespace SiteCore
             _pdfDom.Load(pdfFileName);
             _virColXdn = _pdfDom.GetNode("//ctrl[@id='" + partId + "']/contentSource/virtualColumn[@name='" + tableName + "']");
 
-            _colName = _virColXdn.GetAttr("bind");
+            _colName = _virColXdn == null ? "" : _virColXdn.GetAttr("bind");
 
             _colXdn = _csdfDom.GetNode("//column[@name='" + _colName + "']");
 
@@ -122,7 +122,7 @@ namespace SiteCore
         /// <returns></returns>
         public System.Data.DataTable Read(string query, string colNameMode)
         {
-            bool debugOutRead = true;    // 用于调试的变量
+            bool debugOutRead = false;    // 用于调试的变量：为 true 时连隐藏的行也读出
             if (_dbName == "" || _colName == "" || _virColXdn == null || _colXdn == null)
                 return null;
 

@@ -332,7 +332,8 @@ namespace SiteCore
                     declareStr = declareStr.Replace(tmpUrl, toUrl);
                 }
 
-                sbsf.AppendLine("#" + _PartShowId + " " + selectorStr + "{" + declareStr + "}");
+                // 逗号分开的每个选择器都加上部件 id
+                sbsf.AppendLine("#" + _PartShowId + " " + Regex.Replace(selectorStr, @"\s*,\s*", ",#" + _PartShowId + " ") + "{" + declareStr + "}");
             }
 
             sbsf.AppendLine("</style>");

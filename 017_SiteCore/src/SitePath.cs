@@ -64,6 +64,8 @@ namespace SiteCore
             Todo.DebugOut("[SitePath.CreateContentEdit]  colName=" + colName);
             XmlDom xd = new XmlDom(CSDFile);
             Todo.DebugOut("[SitePath.CreateContentEdit]  CSDFile=" + SitePath.CSDFile);
+            if (!xd.IsReady || xd.RootNode == null)
+                return null;
             string dbName = xd.RootNode.GetAttr("dbName");       //'获取数据库名称
             Todo.DebugOut("[SitePath.CreateContentEdit]  dbName=" + dbName);
             XmlDomNode xdn = xd.GetNode("//column[@name='"+colName+"']");

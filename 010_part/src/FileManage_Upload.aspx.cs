@@ -41,7 +41,7 @@ public partial class FileManage_Upload : System.Web.UI.Page
 			return;
 		}
         // 只取文件名：去掉客户端给出的目录部分（\ 或 / 分隔）
-        int chrFiles = Math.Max(fileName.LastIndexOf("\\"), fileName.LastIndexOf("/")) + 1;
+        int chrFiles = fileName.LastIndexOfAny(new char[] { '\\', '/' }) + 1;
         fileName = fileName.Substring(chrFiles);
 		string postedFile = path + "\\" + fileName.Trim();
 		Todo.DebugOut("upload uploadPath: " + postedFile);

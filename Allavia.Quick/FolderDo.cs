@@ -185,8 +185,7 @@ namespace Allavia.Quick
 			{
 				if (srcFolderPath == "" || dstFolderPath == "" || !Directory.Exists(srcFolderPath)) return false;
 
-				string temp = "\\" + new DirectoryInfo(srcFolderPath).Name;
-				dstFolderPath = dstFolderPath + temp;
+				dstFolderPath = dstFolderPath + "\\" + new DirectoryInfo(srcFolderPath).Name;
 				return MoveFile(srcFolderPath, dstFolderPath);
 			}
 			catch (Exception e)

@@ -240,10 +240,10 @@ namespace Allavia.Quick {
         /// </summary>
         public static bool IsBrowserGet {
             get {
-                string[] browerList ={ "ie", "opera", "netscape", "mozilla", "konqueror", "firefox" };
+                string[] browserList ={ "ie", "opera", "netscape", "mozilla", "konqueror", "firefox" };
                 string strType = HttpContext.Current.Request.Browser.Type.ToLower();
-                for( int i = 0; i < browerList.Length; i++ )
-                    if( strType.IndexOf( browerList[i] ) >= 0 )
+                for( int i = 0; i < browserList.Length; i++ )
+                    if( strType.IndexOf( browserList[i] ) >= 0 )
                         return true;
                 return false;
             }
@@ -255,10 +255,10 @@ namespace Allavia.Quick {
             get {
                 if( HttpContext.Current.Request.UrlReferrer == null )
                     return false;
-                string[] browerList ={ "google", "yahoo", "msn", "baidu", "sogou", "sohu", "sina", "163", "lycos", "tom", "yisou", "iask", "soso", "gougou", "zhongsou" };
+                string[] searchEngineList ={ "google", "yahoo", "msn", "baidu", "sogou", "sohu", "sina", "163", "lycos", "tom", "yisou", "iask", "soso", "gougou", "zhongsou" };
                 string strUrl = HttpContext.Current.Request.UrlReferrer.ToString().ToLower();
-                for( int i = 0; i < browerList.Length; i++ )
-                    if( strUrl.IndexOf( browerList[i] ) >= 0 )
+                for( int i = 0; i < searchEngineList.Length; i++ )
+                    if( strUrl.IndexOf( searchEngineList[i] ) >= 0 )
                         return true;
                 return false;
             }

@@ -299,7 +299,6 @@ namespace Allavia.Quick
 		{
 			OleDbConnection conn = new OleDbConnection(_ConnString);
 			OleDbCommand cmd = new OleDbCommand();
-			int count = strSQLs.Length;
 			try
 			{
 				conn.Open();

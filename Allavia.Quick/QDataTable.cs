@@ -33,7 +33,7 @@ namespace Allavia.Quick {
         /// <summary>
         /// 初始化： 创建一个空的表，并给定列
         /// </summary>
-        /// <param name="colNameList">以空格隔开</param>
+        /// <param name="colNameList">以逗号隔开</param>
         public QDataTable( string colNameList ) {
             _Dt = DataDo.CreateDataTableBy( colNameList );
         }

@@ -79,7 +79,7 @@ namespace Allavia.Quick {
                 pager.PageIndex = 0;
             }
             else {
-                int nMaxPage = (int)Math.Ceiling( (float)_Count / (float)pager.PageSize ) - 1;
+                int nMaxPage = (int)Math.Ceiling( (float)_Count / pager.PageSize ) - 1;
                 if( pager.PageIndex > nMaxPage ) pager.PageIndex = nMaxPage;
             }
             sql = query.GetPagerSql( pager.PageSize, pager.PageIndex );

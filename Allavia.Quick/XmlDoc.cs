@@ -180,17 +180,16 @@ namespace Allavia.Quick
 			try
 			{
 				XmlElement elem = _Doc.CreateElement(name);
-				XmlNode node = elem as XmlNode;
 				int nodeCount = parentNode.ChildNodes.Count;
 				if (index < 0 || index >= nodeCount)
 				{
-					parentNode.AppendChild(node);
+					parentNode.AppendChild(elem);
 				}
 				else
 				{
-					parentNode.InsertBefore(node, parentNode.ChildNodes[index]);
+					parentNode.InsertBefore(elem, parentNode.ChildNodes[index]);
 				}
-				return new XmlElem(node);
+				return new XmlElem(elem);
 			}
 			catch (Exception e)
 			{

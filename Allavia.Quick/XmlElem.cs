@@ -210,15 +210,14 @@ namespace Allavia.Quick {
 				}
 			}
 			set {
-				NameValueCollection dic = value;
 				try {
-					if (_node == null || dic == null || dic.Count < 1) return;
+					if (_node == null || value == null || value.Count < 1) return;
 					XmlElement xe = (XmlElement)_node;
 					// Only adds or overwrites attributes and never removes ones absent from the
 					// collection. A key holding several values is written as the collection's
 					// comma-joined string, e.g. "a,b".
-					foreach (string key in dic.Keys) {
-						xe.SetAttribute(key, dic[key]);
+					foreach (string key in value.Keys) {
+						xe.SetAttribute(key, value[key]);
 					}
 				} catch (Exception exp) {
 					Todo.DebugOut("Get XmlElem Attrs Dictionary Error: " + exp.Message);

@@ -107,7 +107,7 @@ namespace Allavia.WebIntelli.Common
             if (cutNum == 0) return "~/" + path1;
             if (count1 == 0) return "~/" + pageRelPrefix + path1;
             {
-                int ci = mc2.Groups[2].Captures[cutNum - 1].Index; ;
+                int ci = mc2.Groups[2].Captures[cutNum - 1].Index;
                 int cl = mc2.Groups[2].Captures[cutNum - 1].Length;
                 return "~/" + pageRelPrefix.Substring(0, ci + cl - 2) + path1;
             }

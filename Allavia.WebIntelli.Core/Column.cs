@@ -91,9 +91,9 @@ namespace Allavia.WebIntelli.Core
             return owner.CsAccess.CreateField(colName, attrs);
         }
 
-        public bool UploadField(string colName, StringDictionary attrs)
+        public bool UpdateField(string colName, StringDictionary attrs)
         {
-            return owner.CsAccess.UploadField(colName, attrs);
+            return owner.CsAccess.UpdateField(colName, attrs);
         }
 
         public void HideField(string colName, string fieldName)

@@ -193,12 +193,12 @@ namespace Allavia.WebIntelli.Core
         XmlNode node;
         for(int i=0;i<31;i++)
         {
-          node = (XmlNode)this._csdfDom.GetElem(xpath + @"/columnSet[@name='" + name + @"']");
+          node = this._csdfDom.GetElem(xpath + @"/columnSet[@name='" + name + @"']");
           if(node == null)
             break;
           name = Todo.AdjustName(name);
         }
-        XmlNode pnode = (XmlNode)this._csdfDom.GetElem(xpath);
+        XmlNode pnode = this._csdfDom.GetElem(xpath);
         if(pnode == null)
           throw new InnerAppExp(".","所属栏目集不存在",-1);
         XmlElem newNode = this._csdfDom.CreateElem("columnSet",pnode);
@@ -232,7 +232,7 @@ namespace Allavia.WebIntelli.Core
         string xpath = GetXpathForColumnSet( path );
         if(xpath == "")
           throw new InnerAppExp(".","栏目集路径错误",-1);
-        XmlNode sameNameNode = (XmlNode)this._csdfDom.GetElem(xpath + @"/columnSet[@name='" + newName + @"']");
+        XmlNode sameNameNode = this._csdfDom.GetElem(xpath + @"/columnSet[@name='" + newName + @"']");
         if(sameNameNode!=null)
           throw new InnerAppExp(".","当前位置已存在同名栏目集",-1);
         XmlElem node = this._csdfDom.GetElem(xpath);
@@ -266,7 +266,7 @@ namespace Allavia.WebIntelli.Core
         XmlElem node =  this._csdfDom.GetElem(xpath);
         if(node.ChildNodes.Count > 0)
           throw new InnerAppExp(".","栏目集不为空，无法删除",-1);
-        bool result = XmlDo.Remove((XmlNode)node);
+        bool result = XmlDo.Remove(node);
         if(!result)
           throw new InnerAppExp(".","栏目集删除出错",-1);
         this.SaveDom();
@@ -291,8 +291,8 @@ namespace Allavia.WebIntelli.Core
       if(!this._csdfDom.IsReady)
         throw new InnerAppExp("WebSite.CreateColumn","CSDF DOM 加载失败",-3);
       string xpath = GetXpathForColumnSet(colSetPath);
-      XmlNode xmlSb = (XmlNode)this._csdfDom.GetElem(xpath);
-      XmlNode sameNameCol = (XmlNode)this._csdfDom.GetElem("//column[@name='" + name + "']");
+      XmlNode xmlSb = this._csdfDom.GetElem(xpath);
+      XmlNode sameNameCol = this._csdfDom.GetElem("//column[@name='" + name + "']");
       if(sameNameCol != null)
         return false;
       XmlElem node = this._csdfDom.CreateElem("column",xmlSb);
@@ -302,7 +302,7 @@ namespace Allavia.WebIntelli.Core
       node.SetAttr("title",title);
       node.SetAttr("NumberIndex","");
       node.SetAttr("NameIndex","");
-      XmlElem nodeFields = this._csdfDom.CreateElem("fields",(XmlNode)node);
+      XmlElem nodeFields = this._csdfDom.CreateElem("fields",node);
       nodeFields.InnerXml = Common.Common.GetColumnTemplateXml("empty");
       if(nodeFields.ChildNodes  == null || nodeFields.ChildNodes.Count < 1)
         return false;
@@ -323,7 +323,7 @@ namespace Allavia.WebIntelli.Core
       XmlElem removeNode = this._csdfDom.GetElem(xpath);
 			if(removeNode == null)
                 return false;
-			XmlDo.Remove((XmlNode)removeNode);
+			XmlDo.Remove(removeNode);
       Data.DeleteDbTable(this._selfDbConnStr,colName);				
 			this._csdfDom.Save();
       return true;
@@ -364,7 +364,7 @@ namespace Allavia.WebIntelli.Core
         return "";
       string xpath = "";
       string path = "";
-      XmlNode  node = (XmlNode)this._csdfDom.GetElem("//column[@name='" + cloName +"']");
+      XmlNode  node = this._csdfDom.GetElem("//column[@name='" + cloName +"']");
       for (XmlNode pN = node;pN != null && pN.Name!="contentSource"; pN=pN.ParentNode)
       {
         path=XmlDo.GetAttr ("title",pN) ;
@@ -462,7 +462,7 @@ namespace Allavia.WebIntelli.Core
 			{
         if(!this._csdfDom.IsReady)
           return null;
-        XmlNode node=(XmlNode)this._csdfDom.GetElem("//column[@name='" + itemName + "']");
+        XmlNode node=this._csdfDom.GetElem("//column[@name='" + itemName + "']");
 				StringDictionary attrs = new StringDictionary();
 				attrs.Add("name",XmlDo.GetAttr("name",node)) ;
 				attrs.Add("title",XmlDo.GetAttr("title",node)) ;
@@ -500,7 +500,7 @@ namespace Allavia.WebIntelli.Core
     /// <returns>获取栏目元素的XML源码区段，无效时返回空串</returns>
     internal string GetColumnOuterXml(string colName)
     { 
-      XmlNode node = (XmlNode)this._csdfDom.GetElem("//column[@name='" + colName + "']");
+      XmlNode node = this._csdfDom.GetElem("//column[@name='" + colName + "']");
       if(node == null)
         return "";
       return node.OuterXml;
@@ -513,7 +513,7 @@ namespace Allavia.WebIntelli.Core
     /// <returns>栏目XML源码</returns>
     internal string ReadColumnXml(string colName)
     {
-      XmlNode node = (XmlNode)this._csdfDom.GetElem("//column[@name='" + colName + "']");
+      XmlNode node = this._csdfDom.GetElem("//column[@name='" + colName + "']");
       if(node == null)
         return "";
       return node.OuterXml;
@@ -557,7 +557,7 @@ namespace Allavia.WebIntelli.Core
       XmlElem sameNameField = fieldNode.GetElem("field[@name='" + name +"']");
       if(sameNameField != null)
         return false;
-      XmlElem newField = this._csdfDom.CreateElem("field",(XmlNode)fieldNode);
+      XmlElem newField = this._csdfDom.CreateElem("field",fieldNode);
       foreach(string key in attrs.Keys)
       {
         string subValue = attrs[key];
@@ -598,7 +598,7 @@ namespace Allavia.WebIntelli.Core
     /// </summary>
     /// <param name="colName">栏目名</param>
     /// <param name="attrs">字段属性集合数组</param>
-    internal bool UploadField(string colName,StringDictionary attrs)
+    internal bool UpdateField(string colName,StringDictionary attrs)
     {
       string name = attrs["name"];
       string fType = attrs["type"];
@@ -619,7 +619,7 @@ namespace Allavia.WebIntelli.Core
         }
 
       }
-      Data.UploadDbField(this._selfDbConnStr,colName,name,fType,notNull);
+      Data.UpdateDbField(this._selfDbConnStr,colName,name,fType,notNull);
       this._csdfDom.Save();
       return true;
     }
@@ -632,7 +632,7 @@ namespace Allavia.WebIntelli.Core
     /// <param name="fieldName">字段名称</param>
     internal bool DeleteField(string colName,string fieldName)
     {
-      XmlNode node = (XmlNode)this._csdfDom.GetElem("//column[@name='" + colName + "']/fields/field[@name='"+ fieldName +"']");
+      XmlNode node = this._csdfDom.GetElem("//column[@name='" + colName + "']/fields/field[@name='"+ fieldName +"']");
       XmlDo.Remove(node);
       bool result = Data.DeleteDbField(this._selfDbConnStr,colName,fieldName);
       if(result)

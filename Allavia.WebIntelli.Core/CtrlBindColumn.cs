@@ -125,7 +125,7 @@ namespace Allavia.WebIntelli.Core
 			_virColumnTitle = PartDom.RootElem["title"];
 		
 			//得到partFields 字段节点列表
-			partFields=(XmlNode)PartDom.GetElem("//fields");
+			partFields=PartDom.GetElem("//fields");
 			if( partFields == null )
 				return;
 			// partColumn is the element that holds the fields list. Its bind attribute records
@@ -167,7 +167,7 @@ namespace Allavia.WebIntelli.Core
 			XmlNode fs;
 			// A name containing a single quote breaks this XPath, so GetElem finds nothing and the
 			// load fails.
-			fs=(XmlNode)ContDom.GetElem("//column[@name='"+colName+"']/fields");
+			fs=ContDom.GetElem("//column[@name='"+colName+"']/fields");
 			if( fs == null )
 				return false;
 
@@ -255,7 +255,7 @@ namespace Allavia.WebIntelli.Core
 				//创建字段
 				//取得字段集合
 				XmlNode fs;
-				fs=(XmlNode)PartDom.GetElem("//fields");
+				fs=PartDom.GetElem("//fields");
 
 				StringDictionary attrs=new StringDictionary();
 				string tType, tIsSys;

@@ -137,7 +137,7 @@ namespace Allavia.WebIntelli.Data.CMS
             return SqlDbDo.RunCommand(connStr, sql) != 0;
         }
 
-        public static bool UploadDbField(string connStr, string table, string field, string type, bool notNull)
+        public static bool UpdateDbField(string connStr, string table, string field, string type, bool notNull)
         {
             string sql = "ALTER TABLE " + Quote(table) + " ALTER COLUMN " + Quote(field) + " " + SiteCommon.GetFieldTypeAttr(type, "dbType");
             sql += notNull ? " NULL" : " NOT NULL";

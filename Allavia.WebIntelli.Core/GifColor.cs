@@ -24,8 +24,7 @@ namespace Allavia.WebIntelli.Core
             // Substring throw.
             int iRGB = sRgb2iRgb(borderColor);
             int iTmpRGB = RGB_LPercent(iRGB, lightness);
-            string sRGB2 = iRgb2sRgb(iTmpRGB);
-            return sRGB2;
+            return iRgb2sRgb(iTmpRGB);
         }
 
         /// <summary>
@@ -121,9 +120,7 @@ namespace Allavia.WebIntelli.Core
             {
                 RGBs[i] = (byte)(iRGB >> (i * 8));
             }
-            string sRGB = "";
-            sRGB = RGBs[0].ToString("x2") + RGBs[1].ToString("x2") + RGBs[2].ToString("x2");
-            return sRGB;
+            return RGBs[0].ToString("x2") + RGBs[1].ToString("x2") + RGBs[2].ToString("x2");
         }
 
         private static void sRgb2iRiGiB(string sRGB, out int iR, out int iG, out int iB)

@@ -50,7 +50,7 @@ public class GifDll
         RGB_HLS.ColorRGBToHLS( color, ref hue, ref luminance, ref saturation );
         DebugOut( String.Format( "得到的 H S L -- {0:d} {1:d} {2:d} ",  hue, saturation , luminance ) );
         // Saturation is scaled linearly and kept within 240, the top of the HLS scale.
-        saturation = Math.Min( 240, (int)(saturation * (percent * 1.0) / 100 ) );
+        saturation = Math.Min( RGB_HLS.kHLSmax, (int)(saturation * (percent * 1.0) / 100 ) );
         DebugOut( String.Format( "乘以百分比后的 H S L -- {0:d} {1:d} {2:d} ",  hue, saturation, luminance ) );
         Color retColor = RGB_HLS.ColorHLSToRGB(hue, luminance, saturation);
         return retColor.ToArgb();
@@ -116,13 +116,13 @@ public class GifDll
                 DebugOut( String.Format( "转换之前的 -- H L S {0:d}, {1:d}, {2:d}", _h, _l, _s ) );
                 ReRGB( _h, _l, _s );
 
-                if ( 240 - l > 0 )
+                if ( RGB_HLS.kHLSmax - l > 0 )
                 {
                     // Brightness is remapped from 0..240 into l..240, so the target luminance
                     // becomes the floor and original shading is kept above it. Example: _l = 120,
                     // l = 60 gives 120/240*180 + 60 = 150. When l is 240 or more the original
                     // luminance is kept unchanged.
-                    _l = (int)( (double)_l/240.0 * (240.0 - l) + l );
+                    _l = (int)( (double)_l / RGB_HLS.kHLSmax * (RGB_HLS.kHLSmax - l) + l );
                 }
                 // Every palette entry gets the same hue and saturation; only luminance varies per
                 // entry, which turns the whole image into shades of one colour.
@@ -134,8 +134,8 @@ public class GifDll
                 // 取回喽。
                 LookHLS( _c );
 
-                byte[] sb = new byte[3] { _c.R, _c.G, _c.B };
-                toFile.Write( sb, 0, 3 );
+                byte[] rgb = new byte[3] { _c.R, _c.G, _c.B };
+                toFile.Write( rgb, 0, 3 );
             }
             // 写到文件里面去
             while ( true )
@@ -178,13 +178,13 @@ public class GifDll
         }
         else if ( percent <= 0 )
         {
-            luminance = 240;
+            luminance = RGB_HLS.kHLSmax;
         }
         else if ( percent != 100 )
         {
-            if ( ( luminance >= 240 && percent < 100 ) )
+            if ( ( luminance >= RGB_HLS.kHLSmax && percent < 100 ) )
             {
-                luminance = 240;
+                luminance = RGB_HLS.kHLSmax;
             }
             else if ( (luminance <= 0 && percent > 100) )
             {
@@ -195,7 +195,7 @@ public class GifDll
                 float x = 0;
                 if ( percent < 100 )
                 {
-                    x = 240 - luminance;
+                    x = RGB_HLS.kHLSmax - luminance;
                     // Below 100 the luminance moves toward 240 by the missing percentage of the
                     // remaining headroom. Example: luminance 120 at 50% gives 120 + 1.2 * 50 =
                     // 180.

@@ -249,9 +249,8 @@ namespace Allavia.WebIntelli.Core
 					styleAttr = DataDo.Get("styleAttr", styleRow);
                     cssClass = DataDo.Get("cssClass", styleRow);
 					inlineStyle = DataDo.Get("inlineStyle", styleRow);
-					foreach( object objRow in tempDt.Rows )
+					foreach( DataRow tRow in tempDt.Rows )
 					{
-						DataRow tRow = (DataRow)objRow;
 						if (sLocate != tRow["locateName"].ToString()) continue;
 						string oldVauel = tRow["oldValue"].ToString();
 						if ( cssAttr != "" && cssClass != "" )

@@ -106,7 +106,7 @@ namespace Allavia.WebIntelli.Core
 				if( !_pdfDom.IsReady )
 					return "";
 
-				XmlNode pXmlNode = (XmlNode)_pdfDom.GetElem( "//panel[@id='" + panelId + "']" );
+				XmlNode pXmlNode = _pdfDom.GetElem( "//panel[@id='" + panelId + "']" );
 				if ( pXmlNode == null )
 					return "";
 
@@ -197,14 +197,14 @@ namespace Allavia.WebIntelli.Core
 		{
 			try
 			{
-				XmlNode pXmlNode = (XmlNode)_pdfDom.GetElem( "//panel[@id='" + panelId + "']" );
+				XmlNode pXmlNode = _pdfDom.GetElem( "//panel[@id='" + panelId + "']" );
 				if( pXmlNode == null )
 					return false;
 				// 如果是要删到最后的位置
 				if( index <= pXmlNode.ChildNodes.Count )
 				{
 					XmlNodeList pList = pXmlNode.ChildNodes;
-					XmlNode sCtrl = (XmlNode)_pdfDom.GetElem( "//ctrl[@id='" + ctrlId + "']" );
+					XmlNode sCtrl = _pdfDom.GetElem( "//ctrl[@id='" + ctrlId + "']" );
 					if( sCtrl == null )
 						return false;
 					pXmlNode.InsertBefore( sCtrl, pList[ index ] );
@@ -227,7 +227,7 @@ namespace Allavia.WebIntelli.Core
 		// 读取虚拟服务器节点属性
 		internal string ReadVirColumnXml(string ctrlId)
 		{
-			XmlNode vCol = (XmlNode)_pdfDom.GetElem( "//ctrl[@id='" + ctrlId + "']/contentSource/virtualColumn" );
+			XmlNode vCol = _pdfDom.GetElem( "//ctrl[@id='" + ctrlId + "']/contentSource/virtualColumn" );
 			if( vCol == null )
 				return "";
 			else

@@ -157,7 +157,7 @@ public partial class ColumnManage_FieldEdit : System.Web.UI.Page
                 }
                 break;
             case "editfield":
-                if (col.UploadField(colName, cfgElem))
+                if (col.UpdateField(colName, cfgElem))
                 {
                     code = "{reload:true};";
                 }

@@ -42,9 +42,9 @@ namespace Allavia.WebIntelli.Site
 					return;
 
 				PartLoader partLder = new PartLoader( pagePath , this , true );
-				int rsCode;
+				int bottom;
 				bool isGraphic;
-				partLder.Load( ctrlNd , PartCase , out rsCode , out isGraphic );
+				partLder.Load( ctrlNd , PartCase , out bottom , out isGraphic );
 
 			}
 			catch( Exception err )

@@ -427,7 +427,7 @@ namespace Allavia.WebIntelli.Site
                     continue;
 
                 // 绑定对应的 column.field.bind
-                string bindStr = (string)n["bind"];
+                string bindStr = n["bind"];
                 // System columns are never written from input. sys_opTime is always appended
                 // below, so the column list is never empty.
                 if (bindStr == "" || bindStr == "sys_id" || bindStr == "sys_hidden" || bindStr == "sys_opUser" || bindStr == "sys_opTime")

@@ -86,7 +86,7 @@ namespace Allavia.WebIntelli.Site
 					if( headText == "" )
 					{
 						headText = this._CreateHeadText( dataRoot );
-						bool wrtOk = this._WrietHeadCache( dataRoot , headText );
+						bool wrtOk = this._WriteHeadCache( dataRoot , headText );
 						if( wrtOk == true )
 							needSave = true;
 					}
@@ -124,7 +124,7 @@ namespace Allavia.WebIntelli.Site
 			return cacheNd.FirstCData;
 		}
 
-		private bool _WrietHeadCache( XmlElem dataRoot , string headText )
+		private bool _WriteHeadCache( XmlElem dataRoot , string headText )
 		{
 			XmlElem nd = dataRoot.GetElemSure( "headCache" );
 			if( nd == null )
@@ -291,9 +291,9 @@ namespace Allavia.WebIntelli.Site
 						Todo.DebugOut( "[PageRender.LoadBody]  Panel'" + panelid + "'中有" + partXmlList.Count + "个部件，开始加载" );
 						foreach( XmlNode ctrlXmlNode in partXmlList )
 						{
-							int resultCode;
+							int bottom;
 							bool isGraphic;
-							partLder.Load( new XmlElem( ctrlXmlNode ) , panelCtrl , out resultCode , out isGraphic );
+							partLder.Load( new XmlElem( ctrlXmlNode ) , panelCtrl , out bottom , out isGraphic );
 							if( isGraphic == true )
 								findGraphic = true;
 						}

@@ -42,7 +42,7 @@ public partial class ColumnOperate : System.Web.UI.Page
             Allavia.WebIntelli.Core.WebSite site = Allavia.WebIntelli.Core.SiteManage.Sites[siteName];
             if (site == null)
             {
-                throw new Exception("栏目操作出错，没有找到站点!"); ;
+                throw new Exception("栏目操作出错，没有找到站点!");
             }
             columns = site.Columns;
             //公共栏目操作参数

@@ -28,13 +28,13 @@ public partial class ColumnManage_FieldOperate : System.Web.UI.Page
             Allavia.WebIntelli.Core.WebSite site = Allavia.WebIntelli.Core.SiteManage.Sites[siteName];
             if (site == null)
             {
-                throw new Exception("栏目操作出错，没有找到站点!"); ;
+                throw new Exception("栏目操作出错，没有找到站点!");
             }
             //获得栏目对象
             Allavia.WebIntelli.Core.Column col = site.Columns[colName];
             if (col == null)
             {
-                throw new Exception("栏目操作出错，没有找到栏目!"); ;
+                throw new Exception("栏目操作出错，没有找到栏目!");
             }
 
             switch (opType)

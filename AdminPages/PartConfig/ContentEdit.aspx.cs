@@ -78,9 +78,9 @@ public partial class PartConfig_ContentEdit : System.Web.UI.Page
                 lbInfo.Text = "参数错误，没有找到站点";
                 return;
             }
-            ColumnManage col = ws.Columns;
+            ColumnManage columns = ws.Columns;
 
-            String colPath = col.GetColumnPath(colName);
+            String colPath = columns.GetColumnPath(colName);
             if (colPath == "")
             {
                 this.lbColumnPath.Text = "";
@@ -90,7 +90,7 @@ public partial class PartConfig_ContentEdit : System.Web.UI.Page
             this.lbColumnPath.Text = "[" + colPath + "]";
 
 
-            String dataXml = col.GetColumnXmlCopy(colName);
+            String dataXml = columns.GetColumnXmlCopy(colName);
             _contEdit = new ContentEdit(colName, ws.DbConnStr, "", dataXml);
 
             dt = _contEdit.ReadOneRecord(recId);

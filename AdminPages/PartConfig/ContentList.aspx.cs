@@ -48,12 +48,12 @@ public partial class PartConfig_ContentList : System.Web.UI.Page
             lbInfo.Text = "栏目打开失败，未找到站点!";
             return;
         }
-        ColumnManage col = ws.Columns;
+        ColumnManage columns = ws.Columns;
 
 
         // A single-line column has only one record, so the list is skipped and record 1 opens
         // directly in the editor.
-        bool isSingleLine = Todo.ToBool( col.GetColumnParame(colName, "isSingleLine"));
+        bool isSingleLine = Todo.ToBool( columns.GetColumnParame(colName, "isSingleLine"));
         if(isSingleLine)
         {
             //单行栏目，跳转到ContentEdit.aspx
@@ -64,7 +64,7 @@ public partial class PartConfig_ContentList : System.Web.UI.Page
 
         
         //多行栏目
-        String colPath = col.GetColumnPath(colName);
+        String colPath = columns.GetColumnPath(colName);
         if (colPath == "")
         {
             lbInfo.Text = "栏目打开失败，未找到指定栏目!";
@@ -74,7 +74,7 @@ public partial class PartConfig_ContentList : System.Web.UI.Page
         lbColumnPath.Text = "[" + colPath + "]";
         this.btnAdd.Enabled = true;
 
-        String dataXml = col.GetColumnXmlCopy(colName);
+        String dataXml = columns.GetColumnXmlCopy(colName);
         _contEdit = new ContentEdit(colName, ws.DbConnStr, "", dataXml);
 
 

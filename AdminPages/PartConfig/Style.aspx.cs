@@ -197,8 +197,7 @@ public partial class PartConfig_Style : System.Web.UI.Page
         size = tbWidth.Text;
         if(size != "")
         {
-            int i = Todo.ToInt32(size);
-            size = i.ToString();
+            size = Todo.ToInt32(size).ToString();
         }
         nvc.Add("width", size);
       

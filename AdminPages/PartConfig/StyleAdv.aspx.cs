@@ -46,18 +46,18 @@ public partial class PartConfig_StyleAdv : System.Web.UI.Page
             return;
         }
 
-        String cssText,strHtml;
-        String borderHtml, parteHtml, insideHtml;
-        pca.ReadCssAndHtml(out cssText, out strHtml, out borderHtml, out parteHtml, out insideHtml);
+        String partCss,borderCss;
+        String frontHtml, partHtml, behindHtml;
+        pca.ReadCssAndHtml(out partCss, out borderCss, out frontHtml, out partHtml, out behindHtml);
 
         // One separator line between each block so the parts can be told apart in the text boxes.
         String cssHtmlSeparator = "\n" + "-------------------------------------------------------------------" + "\n";
-        txtCssText.Text = cssText + cssHtmlSeparator + strHtml;
+        txtCssText.Text = partCss + cssHtmlSeparator + borderCss;
 
-        // The order is border HTML, then part HTML, then inner HTML.
-        txtPartHtml.Text = borderHtml + cssHtmlSeparator;
-        txtPartHtml.Text += parteHtml + cssHtmlSeparator;
-        txtPartHtml.Text += insideHtml;
+        // The order is the border's front HTML, then the part's HTML, then the border's behind HTML.
+        txtPartHtml.Text = frontHtml + cssHtmlSeparator;
+        txtPartHtml.Text += partHtml + cssHtmlSeparator;
+        txtPartHtml.Text += behindHtml;
     }
     #endregion
 

@@ -138,7 +138,7 @@ public partial class PartMgmt_BindContent : System.Web.UI.Page
         String setName = hfNewName.Value;
         String setTitle = hfNewTitle.Value;
         // "_" is passed as the colPath argument to NewColumn.
-        String failCol = "_";
+        String colPath = "_";
         if (setName == "" || setTitle == "")
         {
             return;
@@ -149,12 +149,12 @@ public partial class PartMgmt_BindContent : System.Web.UI.Page
             return;
         }
 
-        Todo.DebugOut("bindaddcolumn.NewColumn    colPath=" + failCol +
+        Todo.DebugOut("bindaddcolumn.NewColumn    colPath=" + colPath +
             "    BindCol.IsReady=" +BindCol.IsReady +
         " newName=" + setName + ", newTitle= " + setTitle);
         // NewColumn returns the name it actually used, which may differ from the one requested, so
         // that returned name is the one bound.
-        setName = BindCol.NewColumn(failCol, setName, setTitle);
+        setName = BindCol.NewColumn(colPath, setName, setTitle);
 
         BindCol.BindColumn(setName);
         hfOldName.Value = setName;

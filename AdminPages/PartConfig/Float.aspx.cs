@@ -4,14 +4,6 @@ using Allavia.WebIntelli.Core;
 
 public partial class PartConfig_Float : System.Web.UI.Page
 {
-	protected System.Web.Profile.DefaultProfile Profile
-	{
-		get { return (System.Web.Profile.DefaultProfile)Context.Profile; }
-	}
-	protected System.Web.HttpApplication ApplicationInstance {
-		get { return Context.ApplicationInstance; }
-	}
-
 	private String siteName;
 	private String partName;
 	private String ctrlId;
@@ -88,8 +80,7 @@ public partial class PartConfig_Float : System.Web.UI.Page
 		String s = tbWidth.Text;
 		if (s != "")
 		{
-			Int32 tm = Todo.ToInt32(s);
-			s = tm.ToString();
+			s = Todo.ToInt32(s).ToString();
 		}
 		nvc.Add("width", s);
 		s = tbHeight.Text;

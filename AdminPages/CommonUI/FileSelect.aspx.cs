@@ -53,18 +53,18 @@ public partial class CommonUI_FileSelect : System.Web.UI.Page
                 return;
             }
 
-            string bcName = upPath + @"\" + fileName.Trim();
+            string savePath = upPath + @"\" + fileName.Trim();
             try
             {
-                this.fuUpload.PostedFile.SaveAs(bcName);
+                this.fuUpload.PostedFile.SaveAs(savePath);
             }
             catch (Exception ex)
             {
-                Todo.DebugOut("CommonUI_FileSelect   上传文件'" + bcName + "'出现未知异常：" + ex.Message);
+                Todo.DebugOut("CommonUI_FileSelect   上传文件'" + savePath + "'出现未知异常：" + ex.Message);
                 this.lbResult.Text = "保存文件出错，上传失败!";
                 return;
             }
-            returnValue = fileManage.GetVirtualPath(bcName);
+            returnValue = fileManage.GetVirtualPath(savePath);
         }
         else
         {

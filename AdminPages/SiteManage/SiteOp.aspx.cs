@@ -30,37 +30,37 @@ public partial class SiteManage_SiteOp : System.Web.UI.Page {
 
                     break;
                 case "detail":
-                    Allavia.Quick.Todo.DebugOut("获取站点具体信息.GetJosnFullMsg:Start");
-                    resultJson = GetJosnFullMsg(siteName);
-                    Allavia.Quick.Todo.DebugOut("获取站点具体信息.GetJosnFullMsg:End");
+                    Allavia.Quick.Todo.DebugOut("获取站点具体信息.GetJsonFullMsg:Start");
+                    resultJson = GetJsonFullMsg(siteName);
+                    Allavia.Quick.Todo.DebugOut("获取站点具体信息.GetJsonFullMsg:End");
                     break;
                 case "pause":
                     Allavia.Quick.Todo.DebugOut("暂停站点.Pause:Start");
                     Allavia.WebIntelli.Core.SiteManage.PauseSite(siteName);
                     Allavia.Quick.Todo.DebugOut("暂停站点.Pause:End");
-                    resultJson = GetJosnFullMsg(siteName);
+                    resultJson = GetJsonFullMsg(siteName);
                     break;
                 case "run":
                     Allavia.Quick.Todo.DebugOut("运行站点.Run:Start");
                     Allavia.WebIntelli.Core.SiteManage.RunSite(siteName);
                     Allavia.Quick.Todo.DebugOut("运行站点.Run:End");
-                    resultJson = GetJosnFullMsg(siteName);
+                    resultJson = GetJsonFullMsg(siteName);
                     break;
                 case "publish":
                     Allavia.Quick.Todo.DebugOut("[SiteOp.aspx] 网站发布:Start");
                     Allavia.WebIntelli.Core.SiteManage.PublishSite(siteName);
-                    resultJson = GetJosnFullMsg(siteName);
+                    resultJson = GetJsonFullMsg(siteName);
                     Allavia.Quick.Todo.DebugOut("[SiteOp.aspx] 网站发布:End");
                     break;
                 case "backup":
                     Allavia.Quick.Todo.DebugOut("网站备份:backup");
                     Allavia.WebIntelli.Core.SiteManage.BackupSite(siteName);
-                    resultJson = GetJosnFullMsg(siteName);
+                    resultJson = GetJsonFullMsg(siteName);
                     break;
                 case "restore":
                     Allavia.Quick.Todo.DebugOut("网站还原备份:backup");
                     Allavia.WebIntelli.Core.SiteManage.RestoreSite(siteName, Request.Url.Authority);
-                    resultJson = GetJosnFullMsg(siteName);
+                    resultJson = GetJsonFullMsg(siteName);
                     break;
                 case "clone":
                     string newName = Allavia.Quick.NowRequest.Get("newname");
@@ -69,7 +69,7 @@ public partial class SiteManage_SiteOp : System.Web.UI.Page {
                     if (newName == "")
                         throw new Allavia.Quick.InnerAppExp("", "请求参数错误：新站点名称为空", -1);
                     Allavia.WebIntelli.Core.WebSite cloneSite = Allavia.WebIntelli.Core.SiteManage.CloneSite(siteName, newName, newTitle, Request.Url.Authority);
-                    resultJson = GetJosnFullMsg(cloneSite.Name);
+                    resultJson = GetJsonFullMsg(cloneSite.Name);
                     break;
                 case "create":
                     string createName = Allavia.Quick.NowRequest.Get("newname");
@@ -87,7 +87,7 @@ public partial class SiteManage_SiteOp : System.Web.UI.Page {
                     } else {
                         newSite = Allavia.WebIntelli.Core.SiteManage.CreateBaseSite(createName, createTitle, Request.Url.Authority);
                     }
-                    resultJson = GetJosnFullMsg(newSite.Name);
+                    resultJson = GetJsonFullMsg(newSite.Name);
                     break;
                 case "delete":
                     Allavia.Quick.Todo.DebugOut(@"网站delete:" + opType);
@@ -99,7 +99,7 @@ public partial class SiteManage_SiteOp : System.Web.UI.Page {
                     string title = Allavia.Quick.NowRequest.Get("newtitle");
                     Allavia.Quick.Todo.DebugOut("网站rensite: title=" + title);
                     Allavia.WebIntelli.Core.SiteManage.RenameSite(siteName, title);
-                    resultJson = GetJosnFullMsg(siteName);
+                    resultJson = GetJsonFullMsg(siteName);
                     break;
                 default:
                     throw new Allavia.Quick.InnerAppExp("", "请求操作类型错误：" + opType, -1);
@@ -113,11 +113,11 @@ public partial class SiteManage_SiteOp : System.Web.UI.Page {
             Response.Write(strFullMsg);
         }//end try
     }
-    string GetJosnFullMsg(string siteName) {
+    string GetJsonFullMsg(string siteName) {
         if (siteName == "") {
             return "";
         } 
         string resultValue = Allavia.WebIntelli.Core.SiteManage.Sites[siteName].GetJsonFullMsg();
-        return resultValue = "[" + resultValue + "]";
+        return "[" + resultValue + "]";
     }
 }

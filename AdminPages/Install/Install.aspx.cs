@@ -74,8 +74,6 @@ public partial class Admin_Install_Install : System.Web.UI.Page
 
     private string getConnStr(string serverName, string userName, string pwd, string dbName)
     {
-        string connStr = "server={0}; uid={1}; pwd={2}; database={3}";
-        connStr = string.Format(connStr, serverName, userName, pwd, dbName);
-        return connStr;
+        return string.Format("server={0}; uid={1}; pwd={2}; database={3}", serverName, userName, pwd, dbName);
     }
 }

@@ -624,7 +624,7 @@ namespace ElviBex
                     // here without being imported.
                     XmlElement ele = _node.OwnerDocument.CreateElement(nodeName);
                     _node.AppendChild(ele);
-                    nd = (XmlNode)ele;
+                    nd = ele;
                 }
             }
             catch (Exception e)

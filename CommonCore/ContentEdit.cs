@@ -33,10 +33,10 @@ namespace CommonCore
 		/// The column name doubles as the table name and is placed directly into the SQL text of
 		/// every query.
 		/// </summary>
-		public ContentEdit( string columnName, string sqlStr, string userName, string ColumnXmlCopy )
+		public ContentEdit( string columnName, string connStr, string userName, string ColumnXmlCopy )
 		{
 			_isReady = false;
-			if( columnName == "" || sqlStr == "" || ColumnXmlCopy == "" ) return;
+			if( columnName == "" || connStr == "" || ColumnXmlCopy == "" ) return;
 
 			_columnDom = new XmlDom();
 			_columnDom.LoadXml( ColumnXmlCopy );
@@ -50,7 +50,7 @@ namespace CommonCore
 				return;
 			}
 
-			conn = new SqlConnection( sqlStr );
+			conn = new SqlConnection( connStr );
 
 			// An empty user name is recorded as admin in sys_opUser.
 			if( userName == "" ){

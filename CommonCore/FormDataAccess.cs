@@ -356,8 +356,8 @@ namespace CommonCore
 				string ctrlId = "ctrl_" + cname;
                 Todo.DebugOut("FormDataAccess._SaveControl   ctrlId=" + ctrlId + "    ctype=" + ctype);
 
-				Control cTextBox = _formControl.FindControl( ctrlId );
-				if (cTextBox == null)
+				Control cControl = _formControl.FindControl( ctrlId );
+				if (cControl == null)
 				{
 					return false;
 				}
@@ -365,7 +365,7 @@ namespace CommonCore
                 switch (ctype)
 				{
 					case "Boolean":     //单选
-						CheckBox cCheck = cTextBox as CheckBox;
+						CheckBox cCheck = cControl as CheckBox;
 						if (cCheck == null)
 							return false;
 
@@ -373,7 +373,7 @@ namespace CommonCore
 					break;
 
 					case "Integer":     //整数
-						TextBox cInt = cTextBox as TextBox;
+						TextBox cInt = cControl as TextBox;
 						if (cInt == null)
 							return false;
 
@@ -381,7 +381,7 @@ namespace CommonCore
 					break;
 
 					case "RealNumber":  //实数
-						TextBox cReal = cTextBox as TextBox;
+						TextBox cReal = cControl as TextBox;
 						if (cReal == null)
 							return false;
 
@@ -389,7 +389,7 @@ namespace CommonCore
 					break;
 
 					case "TextLine":    //单行文本
-						TextBox ctrlTextLine = cTextBox as TextBox;
+						TextBox ctrlTextLine = cControl as TextBox;
 						if (ctrlTextLine == null)
 							return false;
 
@@ -399,7 +399,7 @@ namespace CommonCore
 					break;
 
 					case "TextBlock":   //多行文本(段落)
-						TextBox ctrlTextBlock = cTextBox as TextBox;
+						TextBox ctrlTextBlock = cControl as TextBox;
 						if (ctrlTextBlock == null)
 							return false;
 
@@ -407,7 +407,7 @@ namespace CommonCore
 					break;
 
 					case "HyperText":
-						FCKeditor cFck = cTextBox as FCKeditor;
+						FCKeditor cFck = cControl as FCKeditor;
 						if (cFck == null)
 							return false;
 
@@ -424,7 +424,7 @@ namespace CommonCore
 					break;
 
 					case "DateTime":    //时间
-						TextBox ctrlDateTime = cTextBox as TextBox;
+						TextBox ctrlDateTime = cControl as TextBox;
 						if (ctrlDateTime == null)
 							return false;
 
@@ -432,7 +432,7 @@ namespace CommonCore
 					break;
 
 					case "ResPath":     //资源路径
-						TextBox ctrlResPath = cTextBox as TextBox;
+						TextBox ctrlResPath = cControl as TextBox;
 						if (ctrlResPath == null)
 							return false;
 

@@ -162,9 +162,7 @@ namespace CommonCore
 
 			// dstDir 是即将返回的目录
 			int dirDstlen = siteVirM.Groups[2].Captures[dirIndex-1].Index + siteVirM.Groups[2].Captures[dirIndex-1].Length - 2;
-			string dstUrl1 = "~/" + dirPrefix.Substring( 0, dirDstlen ) + srcSuff;
-
-			return dstUrl1;
+			return "~/" + dirPrefix.Substring( 0, dirDstlen ) + srcSuff;
 		}
 
 #endregion

@@ -53,7 +53,7 @@ namespace SiteCore
 
         private void AddTree(System.Xml.XmlNode pnode, string pid, string pname)
         {
-            string node = "", exp_id = "", valueStr = "", showStr = "", nodeImg = "";
+            string node = "", nameStr = "", titleStr = "", showStr = "", nodeImg = "";
             XmlNode curNode = pnode.FirstChild;
 
             while (curNode != null)
@@ -66,22 +66,22 @@ namespace SiteCore
 
                 node = "node" + nodeNum++;
 
-                exp_id = HttpUtility.HtmlEncode(curNode.Attributes["name"].Value);
-                valueStr = HttpUtility.HtmlEncode(curNode.Attributes["title"].Value);
+                nameStr = HttpUtility.HtmlEncode(curNode.Attributes["name"].Value);
+                titleStr = HttpUtility.HtmlEncode(curNode.Attributes["title"].Value);
 
-                showStr = "<span id='" + node + "' value = '" + exp_id + "' title='" + valueStr + "' ";
+                showStr = "<span id='" + node + "' value = '" + nameStr + "' title='" + titleStr + "' ";
                 if (curNode.Name == "columnSet")
                 {
-                    showStr += "style='cursor: pointer;'>" + valueStr + "</span>";
+                    showStr += "style='cursor: pointer;'>" + titleStr + "</span>";
                     nodeImg = "Folder.gif";
                     oTree.AddNode(pid, node, showStr, true, nodeImg);
 
                     //**** 递归添加其下的元素 ****
-                    AddTree(curNode, node, exp_id);
+                    AddTree(curNode, node, nameStr);
                 }
                 else
                 {
-                    showStr += "style='cursor: pointer;' ondblclick=\"dbClick();\">" + valueStr + "</span>";
+                    showStr += "style='cursor: pointer;' ondblclick=\"dbClick();\">" + titleStr + "</span>";
                     nodeImg = "notebook.gif";
                     oTree.AddNode(pid, node, showStr, true, nodeImg);
                 }

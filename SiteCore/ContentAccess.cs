@@ -62,7 +62,7 @@ namespace SiteCore
             _csdfDom.Load(_InSiteCSDFile);
             _dbName = _csdfDom.RootNode.GetAttr("dbName");
 
-            Page page = ((UserControl)partSelf).Page;
+            Page page = partSelf.Page;
             if (page == null)
                 return;
 
